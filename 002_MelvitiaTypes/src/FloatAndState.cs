@@ -1,0 +1,78 @@
+using System;
+
+namespace Melvitia.Types
+{
+    using Melvitia.Utils.ConvertUtils;
+
+    /// <summary>
+    /// A reading and its state. For alarm and error states, Value holds the detail code and not a
+    /// measurement.
+    /// </summary>
+    public class FloatAndState
+    {
+        public FloatStateEnum State { get; private set; }
+        public float Value { get; private set; }
+
+        public FloatAndState(byte[] floatInArray) : this(floatInArray, 0) {}
+
+
+        /// <summary>
+        /// Parses four byte array into FloatAndState
+        /// </summary>
+        public FloatAndState(byte[] floatInArray, int startIndex)
+        {
+            if (floatInArray == null)
+            {
+                throw new ArgumentNullException("floatInArray");
+            }
+            // Negative indexes are rejected here, with the parameter name carried in
+            // ArgumentNullException.
+            if (startIndex < 0)
+            {
+                throw new ArgumentNullException("startIndex", "Argument must be positive.");
+            }
+            // At least four bytes must be available from startIndex. For example, with length 6,
+            // startIndex may be at most 2.
+            if (floatInArray.Length < startIndex + 4)
+            {
+                throw new ArgumentOutOfRangeException("startIndex");
+            }
+
+            float value; uint detailState;
+            this.State = Numerics.BytesToFloat(floatInArray, startIndex, out value, out detailState);
+            if (this.State == FloatStateEnum.Sensor_Alarm || State == FloatStateEnum.Sensor_Error)
+            {
+                // In these states the detail code is stored in Value, so code reading Value must
+                // check State first.
+                this.Value = (float)detailState;
+            }
+            else
+            {
+                this.Value = value;
+            }
+        }
+
+        public override string ToString()
+        {
+            // Error detail 57 is shown as the localized "not available" text instead of a state
+            // and a number.
+            if (this.State == FloatStateEnum.Sensor_Error && this.Value == 57.0)
+            {
+                return Resources.StrLocal.FixTypesFloatAndStateNA;
+            }
+            else if (this.State == FloatStateEnum.Sensor_Error || this.State == FloatStateEnum.Sensor_Alarm)
+            {
+                // The detail code is printed without decimals, after the state name.
+                return String.Format("{0} {1}", this.State, this.Value.ToString("0"));
+            }
+
+            return this.Value.ToString();
+        }
+
+        public FloatAndState(float value)
+        {
+            State = FloatStateEnum.Ok;
+            Value = value;
+        }
+    }
+}

@@ -1,0 +1,81 @@
+using System.Diagnostics;
+using System.IO;
+using Melvitia.GUICompoment.MVVMCommon;
+using Melvitia.Setup.Views.Pages;
+
+namespace Melvitia.Setup.VM.Pages
+{
+	public class ManualPageVM : PageVMBase
+	{
+		public ManualPageVM(MainWindowVM mainWindowVM)
+			: base(mainWindowVM)
+		{
+			View = new ManualPageView();
+			View.DataContext = this;
+			InitCmds();
+		}
+
+		/// <summary>
+		/// This page always offers both Back and Quit, so the user can leave it without running
+		/// anything.
+		/// </summary>
+		public override bool MoveBackBtnVisible { get { return true; } }
+
+		public override bool QuitBtnVisible { get { return true; } }
+
+		public override string PageTitle { get { return LocalStr.Manuallyruninstallers; /* Ruční spuštění instalátorů */ } }
+
+		public RelayCommand MssqlCmd { get; private set; }
+
+		public RelayCommand CdbCmd { get; private set; }
+
+		public RelayCommand DbViewerCmd { get; private set; }
+
+		void InitCmds()
+		{
+			MssqlCmd = new RelayCommand(
+				o =>
+				{
+					Run(@"SQLEXPR_x86_ENU\SETUP.exe");
+				});
+
+			CdbCmd = new RelayCommand(
+				o =>
+				{
+					Run(@"SYSTEM\ObtaZa.exe");
+				});
+
+			DbViewerCmd = new RelayCommand(
+				o =>
+				{
+					Run(@"SYSTEM\DBViewer.exe");
+				});
+		}
+
+		/// <summary>
+		/// Each installer runs to completion while the wizard window is hidden. A relative path
+		/// resolves against the current directory, not the executable's folder.
+		/// </summary>
+		void Run(string filename)
+		{
+			mainWindowVM.Window.Hide();
+			try
+			{
+				ProcessStartInfo si = new ProcessStartInfo();
+				si.CreateNoWindow = true;
+				si.UseShellExecute = false;
+				si.FileName = Path.Combine("", filename);
+				using (Process proc = Process.Start(si))
+				{
+					proc.WaitForExit();
+				}
+			}
+			finally
+			{
+				// In a finally block so the wizard reappears even if the file is missing or fails
+				// to start.
+				mainWindowVM.Window.Show();
+			}
+		}
+	}
+}
