@@ -361,18 +361,21 @@ namespace Melvitia.Types
             textReader.DtdProcessing = DtdProcessing.Ignore;
             textReader.XmlResolver = null;
             XmlReader reader = textReader;
-            while (reader.Read()) {
+            bool read = reader.Read();
+            while (read) {
                 XmlNodeType nType = reader.NodeType;
                 if (nType == XmlNodeType.Element && reader.Name.Equals("Device") && reader.HasAttributes) {
                     String kind =  reader["Kind"];
                     UInt16 id = UInt16.Parse(kind, System.Globalization.NumberStyles.HexNumber);
                     if (typeTable.ContainsKey(id)) {
-                        // ReadElementContentAsString moves the reader past the element, so the
-                        // next Read continues after it. It throws if the element has child
-                        // elements.
+                        // ReadElementContentAsString already leaves the reader on the node after
+                        // the element, so that node is examined without another Read. It throws
+                        // if the element has child elements.
                         typeTable[id] = reader.ReadElementContentAsString();
+                        continue;
                     }
                 }
+                read = reader.Read();
             }
         }
 

@@ -40,7 +40,7 @@ namespace Melvitia.Types
 
             float value; uint detailState;
             this.State = Numerics.BytesToFloat(floatInArray, startIndex, out value, out detailState);
-            if (this.State == FloatStateEnum.Sensor_Alarm || State == FloatStateEnum.Sensor_Error)
+            if (this.State == FloatStateEnum.mark || State == FloatStateEnum.error)
             {
                 // In these states the detail code is stored in Value, so code reading Value must
                 // check State first.
@@ -56,11 +56,11 @@ namespace Melvitia.Types
         {
             // Error detail 57 is shown as the localized "not available" text instead of a state
             // and a number.
-            if (this.State == FloatStateEnum.Sensor_Error && this.Value == 57.0)
+            if (this.State == FloatStateEnum.error && this.Value == 57.0)
             {
                 return Resources.StrLocal.FixTypesFloatAndStateNA;
             }
-            else if (this.State == FloatStateEnum.Sensor_Error || this.State == FloatStateEnum.Sensor_Alarm)
+            else if (this.State == FloatStateEnum.error || this.State == FloatStateEnum.mark)
             {
                 // The detail code is printed without decimals, after the state name.
                 return String.Format("{0} {1}", this.State, this.Value.ToString("0"));
@@ -71,7 +71,7 @@ namespace Melvitia.Types
 
         public FloatAndState(float value)
         {
-            State = FloatStateEnum.Ok;
+            State = FloatStateEnum.value;
             Value = value;
         }
     }
