@@ -63,25 +63,19 @@ namespace Melvitia.ObtaZa
 
       switch (value.State)
       {
-        case FloatStateEnum.ok:
+        case FloatStateEnum.value:
           return (double)value.Value;
 
-        case FloatStateEnum.invalid:
-          // An invalid value is stored shifted below -1e9, so its original value can be recovered:
-          // invalid 5 is stored as -1000000005.
+        case FloatStateEnum.error:
+          // An error is stored shifted below -1e9, so its error code can be recovered: error 5 is
+          // stored as -1000000005.
           return -1.0E+9 - value.Value;
 
-        case FloatStateEnum.ovrPos:
+        case FloatStateEnum.positiveINF:
           return -1.000001001E+9;
 
-        case FloatStateEnum.ovrNeg:
+        case FloatStateEnum.negativeINF:
           return -1.000001002E+9;
-
-        case FloatStateEnum.unPos:
-          return -1.000001003E+9;
-
-        case FloatStateEnum.unNeg:
-          return -1.000001004E+9;
       }
 
       // Reached only for a state value with no case above.
