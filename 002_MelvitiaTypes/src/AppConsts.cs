@@ -135,7 +135,9 @@ namespace Melvitia.Types
         {
             // Any exception from reading or parsing resets identity to the defaults. The finally
             // block still runs, so the folders are always set, and an exception from SetAppFolders
-            // still escapes.
+            // still escapes. AppName and AppNameLong are set by the derived class before this call,
+            // so a failed read puts them back as well.
+            String appName = AppName, appNameLong = AppNameLong;
             try
             {
                 /* Load data from init file. */
@@ -242,6 +244,8 @@ namespace Melvitia.Types
             {
                 /* Set default values */
                 InitToMelvitia();
+                AppName = appName;
+                AppNameLong = appNameLong;
             }
             finally
             {
