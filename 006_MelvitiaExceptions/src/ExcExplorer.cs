@@ -457,9 +457,11 @@ namespace Melvitia.Exceptions
 					foreach (DevCommExcDetail e in dfault.RelatedExceptions)
 					{
 						// Related exceptions are numbered from 1 in their own counter and are
-						// rendered one indent level deeper than their parent.
+						// rendered one indent level deeper than their parent; the indent added here
+						// nests, so the block is built at the same indentLevel and its inner chain
+						// starts again at level 1.
 						sb.AppendTextWithIndent(GetDebugTitle(String.Format("DevCommExc Related exception position ({0})", relExcLevel)), indentLevel * 4 + 4);
-						sb.AppendTextWithIndent(GetCommServiceFaultDetailAllDebug(e, relExcLevel, indentLevel + 1), indentLevel * 4 + 4);
+						sb.AppendTextWithIndent(GetCommServiceFaultDetailAllDebug(e, 1, indentLevel), indentLevel * 4 + 4);
 						relExcLevel++;
 					}
 				}
@@ -535,7 +537,7 @@ namespace Melvitia.Exceptions
 					for (int i = 0; i < dexc.RelatedExceptionsCount(); i++)
 					{
 						sb.AppendTextWithIndent(GetDebugTitle(String.Format("DevCommExc Related exception position ({0})", relExcLevel)), indentLevel * 4 + 4);
-						sb.AppendTextWithIndent(GetExcAllDebug(dexc.GetRelatedException(i), relExcLevel, indentLevel + 1), indentLevel * 4 + 4);
+						sb.AppendTextWithIndent(GetExcAllDebug(dexc.GetRelatedException(i), 1, indentLevel), indentLevel * 4 + 4);
 						relExcLevel++;
 					}
 				}
@@ -572,7 +574,7 @@ namespace Melvitia.Exceptions
 			sb.AppendLine("Message").AppendTextWithIndent(exc.Message, INDENT_VALUES);
 			sb.AppendLine("HelpLink").AppendTextWithIndent(exc.HelpLink, INDENT_VALUES);
 			sb.AppendLine("StackTrace").AppendTextWithIndent(exc.StackTrace, INDENT_VALUES);
-			sb.Append(GetDebugTitle(titlePrefix+"DETAIL"));
+			sb.Append(GetDebugTitle(titlePrefix+" DETAIL"));
 
 			return sb.ToString();
 		}
