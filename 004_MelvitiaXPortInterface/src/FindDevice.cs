@@ -33,7 +33,7 @@ namespace Melvitia.XPortInterface
         public event EventHandler CompleteFindDeviceEvent;
         /// <summary>
         /// One wait handle per responder. The search waits on all of them before moving to the next
-        /// adapter. The dictionary is never cleared, so later adapters and later runs wait on
+        /// adapter. The dictionary is cleared at the start of each run, so later adapters wait on
         /// handles that are already set.
         /// </summary>
         private Dictionary<XPortInterfaceDataTypes.XPortInterfaceItem, ManualResetEvent> resetEvents 
@@ -97,7 +97,7 @@ namespace Melvitia.XPortInterface
             #endregion //recieve returned answer
             if (resetEvents.Count > 0)
             {
-                // WaitAll accepts at most 64 handles, so more than 64 responders in total would
+                // WaitAll accepts at most 64 handles, so more than 64 responders in one run would
                 // make it throw.
                 WaitHandle.WaitAll(resetEvents.Values.ToArray());
             }
@@ -152,6 +152,7 @@ namespace Melvitia.XPortInterface
                 // FindDeviceList keeps the results of the earlier run.
                 findDeviceList = new List<XPortInterfaceDataTypes.XPortInterfaceItem>();
                 lockerDeviceList = new object();
+                resetEvents.Clear();
                 FindDeviceWorking = true;
                 bool tackenDevice = false; //tacked or not tacked
                 try

@@ -52,6 +52,8 @@ namespace Melvitia.XPortInterface.Commands
             EndPoint remoteClient = new IPEndPoint(IPAddress.Any, 0);
             IPEndPoint localHost = new IPEndPoint(addressInteraface, PORT_FIND_DEVICE);
 
+            byte[] snBcd = new byte[4];
+            Utils.ConvertUtils.Numerics.IntToBcd(serialNumber, snBcd, 0, 4);
             UdpClient udpClient;
             try
             {
@@ -64,8 +66,6 @@ namespace Melvitia.XPortInterface.Commands
             } //MPT location not aviable
 
         //#command
-            byte[] snBcd = new byte[4];
-            Utils.ConvertUtils.Numerics.IntToBcd(serialNumber, snBcd, 0, 4);
             // The serial number travels in reversed byte order after the 0x4E command byte, so
             // snBcd[3] is sent first.
             byte[] attachedDataFlags = new byte[] { 0x00, 0x00, 0x00, 0x4E, snBcd[3], snBcd[2], snBcd[1], snBcd[0] };
