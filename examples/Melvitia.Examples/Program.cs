@@ -5,6 +5,7 @@ var examples = new Dictionary<string, Action<string[]>>
     ["convert"] = ConvertUtilsExample.Run,
     ["types"] = TypesExample.Run,
     ["exceptions"] = ExceptionsExample.Run,
+    ["xport"] = XPortExample.Run,
 };
 
 if (args.Length == 0 || !examples.TryGetValue(args[0], out var run))
