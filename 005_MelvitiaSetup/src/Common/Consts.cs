@@ -50,7 +50,7 @@ namespace Melvitia.Setup.Common
 
         // Constants from ObtaZa.ConstsDb.
         // CDB server type.
-        public const ServerTypeEnum SERVERTYPE = ServerTypeEnum.MiscrosoftSqlServer;
+        public const ServerTypeEnum SERVERTYPE = ServerTypeEnum.MsSql;
 
         // Use Windows OS authentication.
         public const bool OSAUTH = false;

@@ -13,7 +13,6 @@ using WPFCustomMessageBox;
 using Melvitia.ObtaZa;
 using Melvitia.GUICompoment.MVVMCommon;
 using Melvitia.Setup.Common;
-using Melvitia.Setup.Models;
 using Melvitia.Setup.Rebranding;
 using Melvitia.Setup.VM.Helps;
 using Melvitia.Setup.VM.Pages;

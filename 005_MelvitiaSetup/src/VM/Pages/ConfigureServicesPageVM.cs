@@ -377,7 +377,7 @@ namespace Melvitia.Setup.VM.Pages
                 }
                 catch (Exception ex)
                 {
-                    throw new Exception(String.Format(LocalStr.ConfiguringX1listeningportfailedX2, ex.Message, svcFriendlyName));
+                    throw new Exception(String.Format(LocalStr.ConfiguringX1listeningportfailedX2, svcFriendlyName, ex.Message));
                 }
             }
 
@@ -479,7 +479,7 @@ namespace Melvitia.Setup.VM.Pages
                 {
                     // Any state other than Running, including starting or paused, counts as not
                     // started.
-                    if (ServiceHelper.GetServiceState(svcProgName) != ServiceStateEnum.Running)
+                    if (ServiceHelper.GetServiceState(svcProgName) != ServiceBaseState.Running)
                     {
                         text = LocalStr.NotStarted;
                         return false;
@@ -830,7 +830,7 @@ namespace Melvitia.Setup.VM.Pages
                 var vm = (ConfigureServicesPageVM)e.Argument;
 
                 // Stop the service to give it time to write parameters to datalog
-                ServiceHelper.StartStopService("DataLink Service", "DataLinkSvc", ServiceControlEnum.Stop);
+                ServiceHelper.StartStopService("DataLinkSvc", "DataLink Service", ServiceControlEnum.Stop);
 
                 // Get registry base using system variant of opening
                 using (var rkDatalink = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
@@ -867,7 +867,7 @@ namespace Melvitia.Setup.VM.Pages
                 }
                 
                 // start the service
-                ServiceHelper.StartStopService("DataLink Service", "DataLinkSvc", ServiceControlEnum.Start);
+                ServiceHelper.StartStopService("DataLinkSvc", "DataLink Service", ServiceControlEnum.Start);
             }
         }
         #endregion

@@ -32,7 +32,7 @@ namespace Melvitia.Setup.VM.Pages
                 #region Create database if not exists
                 {
                     var cs=new Cdb(vm.mainWindowVM.Parameters.ConnParsSa);
-                    if(cs.CheckConnectionToDatabase()==CheckConnectionToDatabaseResultEnum.DbDoesntExist)
+                    if(cs.CheckConnectionToDatabase()==CheckConnectionToDatabaseResultEnum.DbNotExistsOrNoRights)
                     {
                         #region data a log folders
                         

@@ -69,11 +69,11 @@ namespace Melvitia.Setup.VM.Pages
                     
                     // Only a missing database leaves creation enabled; system, rights and
                     // read-only results keep DbExistsButProblem true and block it.
-                    if(dbCheck1!=CheckConnectionToDatabaseResultEnum.DbExists)
+                    if(dbCheck1!=CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible)
                     {
                         switch(dbCheck1)
                         {
-                            case CheckConnectionToDatabaseResultEnum.DbDoesntExist:
+                            case CheckConnectionToDatabaseResultEnum.DbNotExistsOrNoRights:
                                 vm.DbCreatedText=LocalStr.Databasedoesntexists;
                                 vm.DbExistsButProblem=false;
                                 break;
@@ -82,11 +82,11 @@ namespace Melvitia.Setup.VM.Pages
                                 vm.DbCreatedText=LocalStr.Databaseissystem;
                                 break;
 
-                            case CheckConnectionToDatabaseResultEnum.InsufficientRights:
+                            case CheckConnectionToDatabaseResultEnum.DbIsAccesibleButInsufficientRights:
                                 vm.DbCreatedText=LocalStr.Notenoughrights;
                                 break;
 
-                            case CheckConnectionToDatabaseResultEnum.AccessOnlyForReading:
+                            case CheckConnectionToDatabaseResultEnum.DbIsReadAccesible:
                                 vm.DbCreatedText=LocalStr.Readonlyrights;
                                 break;
                         }
@@ -99,29 +99,29 @@ namespace Melvitia.Setup.VM.Pages
                         
                         // An empty database counts as creatable because CreateDbWorker skips
                         // CREATE DATABASE when it exists and only runs the structure script.
-                        if(dbCheck2!=CheckObtaZaResultEnum.Success)
+                        if(dbCheck2!=CheckObtaZaResultEnum.IsObtaZaWithSameAppVerDbVer)
                         {
                             switch(dbCheck2)
                             {
-                                case CheckObtaZaResultEnum.StructureIsOlderDbVersion:
+                                case CheckObtaZaResultEnum.AppVerNewerThenDBVer:
                                     vm.DbCreatedText=LocalStr.Databasestructureisofolderversion;
                                     break;
 
-                                case CheckObtaZaResultEnum.StructureIsNewerDbVersion:
+                                case CheckObtaZaResultEnum.AppVerOlderThenDBVer:
                                     vm.DbCreatedText=LocalStr.Databasestructureisofnewerversion;
                                     break;
 
-                                case CheckObtaZaResultEnum.IdentificationIncorrect:
+                                case CheckObtaZaResultEnum.CorruptedObtaZa:
                                     vm.DbCreatedText=LocalStr.Databaseiscorrupted;
                                     break;
 
-                                case CheckObtaZaResultEnum.IsNotMelvitia:
+                                case CheckObtaZaResultEnum.UnknownDb:
                                     vm.DbCreatedText=
                                         string.Format(LocalStr.FMT_DatabaseisnotX1,
                                             Rebranding.Rebranding.Instance.Source.CdbName);
                                     break;
 
-                                case CheckObtaZaResultEnum.UserTablesDoesntExist:
+                                case CheckObtaZaResultEnum.EmptyDb:
                                     vm.DbCreatedText=
                                         LocalStr.Databaseisempty
                                         ;
@@ -155,7 +155,7 @@ namespace Melvitia.Setup.VM.Pages
                         // reach ReadWrite; a writer login that only reads is reported as not
                         // created.
                         var check=dbReader.CheckServiceability();
-                        if(check!=CheckServiceabilityResult.Readable)
+                        if(check!=CheckServiceabilityResult.availableForReadOnly)
                         {
                             vm.IsReaderCreated=false;
                             vm.ReaderText=LocalStr.Notcreatedyet;                            
@@ -185,7 +185,7 @@ namespace Melvitia.Setup.VM.Pages
                         var dbReaderExtra=new Cdb(connParsReaderExtra);
                         
                         var check=dbReaderExtra.CheckServiceability();
-                        if(check!=CheckServiceabilityResult.Readable)
+                        if(check!=CheckServiceabilityResult.availableForReadOnly)
                         {
                             vm.IsReaderExtraCreated=false;
                             vm.ReaderExtraText=LocalStr.Notcreatedyet;                            
@@ -213,7 +213,7 @@ namespace Melvitia.Setup.VM.Pages
                         connParsWriter.Password=vm.writerPwd;
                         var dbWriter=new Cdb(connParsWriter);
                         var check=dbWriter.CheckServiceability();
-                        if(check!=CheckServiceabilityResult.ReadWrite)
+                        if(check!=CheckServiceabilityResult.availableForReadWrite)
                         {
                             vm.IsWriterCreated=false;
                             vm.WriterText=LocalStr.Notcreatedyet;

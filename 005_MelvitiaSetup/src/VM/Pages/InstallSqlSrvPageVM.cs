@@ -295,7 +295,7 @@ namespace Melvitia.Setup.VM.Pages
 				// the page unable to move next.
 				while (!IsSaPwdKnown && yes)
 				{
-					yes = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Func<MessageBoxResult>(() =>
+					yes = (bool)Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new Func<bool>(() =>
 					{
 						return CustomMessageBox.ShowYesNo(
 							string.Format(new StringBuilder(
@@ -392,7 +392,7 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 					}
 
 					/* Tcp */
-					if (!(vm.InstanceInfo.TcpEnabled && vm.InstanceInfo.ListenOnAllIPs && vm.InstanceInfo.PortType == PortTypeEnum.FixedInRegistry &&
+					if (!(vm.InstanceInfo.TcpEnabled && vm.InstanceInfo.ListenOnAllIPs && vm.InstanceInfo.PortType == MssqlInstanceInfo.PortTypeEnum.Static &&
 						Consts.SQLSERVER_POSSIBLE_PORTS.Any(x => x == vm.InstanceInfo.Port)))
 					{
 						vm.TcpConfiguredText = LocalStr.Notconfigured;
@@ -403,7 +403,7 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 					vm.TcpConfiguredText = LocalStr.Configured;
 
 					/* Service */
-					if (ServiceHelper.GetServiceState(vm.InstanceInfo.ServiceProgName) != ServiceStateEnum.Running)
+					if (ServiceHelper.GetServiceState(vm.InstanceInfo.ServiceProgName) != ServiceBaseState.Running)
 					{
 						vm.ServiceStateText = LocalStr.Stopped;
 						vm.SaPwdKnownText = LocalStr.WaitingforSqlServerservicerunning;
@@ -430,7 +430,7 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 					};
 					var cdb = new Cdb(cp);
 					CheckConnectionToSqlServerResultEnum res = cdb.CheckConnectionToSqlServer();
-					if (res == CheckConnectionToSqlServerResultEnum.Success)
+					if (res == CheckConnectionToSqlServerResultEnum.Ok)
 					{
 						vm.IsSaPwdKnown = true;
 						vm.mainWindowVM.Parameters.SaPwdSetAndVerified = true;
@@ -442,16 +442,16 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 					}
 					switch (res)
 					{
-						case CheckConnectionToSqlServerResultEnum.Success:
+						case CheckConnectionToSqlServerResultEnum.Ok:
 							vm.SaPwdKnownText = LocalStr.OKcanconnecttoserver;
 							break;
-						case CheckConnectionToSqlServerResultEnum.OldNotSupportedSqlServer:
+						case CheckConnectionToSqlServerResultEnum.OldNotSupportedVersionOfSQLServer:
 							vm.SaPwdKnownText = LocalStr.OldnotsupportedSqlServer;
 							break;
-						case CheckConnectionToSqlServerResultEnum.UnableToLogin:
+						case CheckConnectionToSqlServerResultEnum.UnableToLogIn:
 							vm.SaPwdKnownText = LocalStr.Unabletologin;
 							break;
-						case CheckConnectionToSqlServerResultEnum.SqlServerIsUnreachable:
+						case CheckConnectionToSqlServerResultEnum.DBServerUnreachable:
 							vm.SaPwdKnownText = LocalStr.Sqlserverisunreachable;
 							break;
 						default:
@@ -623,7 +623,7 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 						{
 							// Ports used by other instances are excluded even while their services
 							// are stopped, since such ports would not show as active listeners.
-							int[] otherSqlSrvsPorts = vm.InstanceInfos.Where(x => x.Port != vm.InstanceInfo.Port).Select(x => x.Port).ToArray();
+							int[] otherSqlSrvsPorts = vm.InstanceInfos.Where(x => x != vm.InstanceInfo).Select(x => x.Port).ToArray();
 							int[] candidates = Consts.SQLSERVER_POSSIBLE_PORTS.Where(x => !otherSqlSrvsPorts.Any(y => y == x)).ToArray();
 
 							tmpPort = CommonHelper.GetAvailPort(candidates);

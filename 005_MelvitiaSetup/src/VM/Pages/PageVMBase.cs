@@ -10,7 +10,6 @@ using WPFCustomMessageBox;
 
 using Melvitia.GUICompoment.MVVMCommon;
 using Melvitia.Setup.Common;
-using Melvitia.Setup.Models;
 using Melvitia.Setup.Rebranding;
 using Melvitia.Setup.VM.Helps;
 using Melvitia.Setup.Views;
