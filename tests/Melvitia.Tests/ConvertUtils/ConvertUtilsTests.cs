@@ -71,15 +71,15 @@ namespace Melvitia.Tests.ConvertUtils
         }
 
         [Fact]
-        public void DeviceTimerReportsDeviceTimeOffsetFromPcTime()
+        public async Task DeviceTimerReportsDeviceTimeOffsetFromPcTime()
         {
             var offset = TimeSpan.FromHours(-3);
             using var timer = new DeviceDateTimeTimer(DateTime.Now + offset, DateTime.Now);
             var got = new TaskCompletionSource<DateTime>();
             timer.NewTimeEvent += (s, e) => got.TrySetResult(e.Time);
             timer.Start();
-            Assert.True(got.Task.Wait(3000));
-            Assert.InRange((got.Task.Result - DateTime.Now - offset).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(1));
+            var time = await got.Task.WaitAsync(TimeSpan.FromSeconds(3));
+            Assert.InRange((time - DateTime.Now - offset).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(1));
         }
 
         [Fact]
