@@ -4,6 +4,7 @@ var examples = new Dictionary<string, Action<string[]>>
     ["strings"] = StringUtilsExample.Run,
     ["convert"] = ConvertUtilsExample.Run,
     ["types"] = TypesExample.Run,
+    ["obtaza"] = ObtaZaExample.Run,
 };
 
 if (args.Length == 0 || !examples.TryGetValue(args[0], out var run))
