@@ -91,9 +91,8 @@ namespace Melvitia.ObtaZa
                 // The enum goes over as its underlying int, so enum values must match the ids the
                 // database expects.
                 ID_SOURCE_TYPE = new SqlParameter("@id_source_type",SqlDbType.Int); ID_SOURCE_TYPE.Value = (int)id_source_type;
-                // A null string is sent as DBNull. A parameter whose Value is left null is not
-                // sent at all, and the procedure would then fall back to its declared default or
-                // fail for a missing argument.
+                // A null string is sent as DBNull. A parameter whose Value is left null is sent
+                // without a value, and sp_executesql then fails for a missing argument (8178).
                 NAME = new SqlParameter("@name",SqlDbType.VarChar); NAME.Value = name==null?DBNull.Value:(object)name;
                 DESCRIPTION = new SqlParameter("@description", SqlDbType.VarChar); DESCRIPTION.Value = description == null ? DBNull.Value : (object)description;
                 // A nullable DateTime boxes to null when empty, so the ?? picks DBNull. A
@@ -554,8 +553,8 @@ namespace Melvitia.ObtaZa
             bool alarm_2)
         {
             // The values here are plain, non-nullable types and are sent as they are. Only
-            // quantity_name, data_unit and the two binary descriptions are mapped to DBNull. No
-            // return code is captured; failure shows only as an exception.
+            // quantity_name, data_unit, the two binary descriptions and the three values are mapped
+            // to DBNull. No return code is captured; failure shows only as an exception.
             try
             {
                 SqlParameter NEW_SAMPLE = new SqlParameter("@new_sample", SqlDbType.Bit);
@@ -586,12 +585,10 @@ namespace Melvitia.ObtaZa
                 DECIMAL_PLACES.Value = decimal_places;
                 BIN_DESC_0.Value = bin_desc_0 == null ? DBNull.Value : (object)bin_desc_0;
                 BIN_DESC_1.Value = bin_desc_1 == null ? DBNull.Value : (object)bin_desc_1;
-                // The result is assigned without the ?? DBNull step used in
-                // procInsertMulDataAnalog. If FloatAndStateToDBDouble returns null, the parameter
-                // Value stays null.
-                VALUE.Value = Cdb.FloatAndStateToDBDouble(value);
-                VALUE_MIN.Value = Cdb.FloatAndStateToDBDouble(value_min);
-                VALUE_MAX.Value = Cdb.FloatAndStateToDBDouble(value_max);
+                // As in procInsertMulDataAnalog, a null value (no FloatAndState) is sent as DBNull.
+                VALUE.Value = (object)Cdb.FloatAndStateToDBDouble(value) ?? DBNull.Value;
+                VALUE_MIN.Value = (object)Cdb.FloatAndStateToDBDouble(value_min) ?? DBNull.Value;
+                VALUE_MAX.Value = (object)Cdb.FloatAndStateToDBDouble(value_max) ?? DBNull.Value;
                 STATE.Value = state;
                 ALARM_1.Value = alarm_1;
                 ALARM_2.Value = alarm_2;

@@ -51,17 +51,24 @@ namespace Melvitia.ObtaZa
     availableForReadWrite
   }
 
-  // The values of the next three enums are the database's own ids.
+  // The values of the next three enums are the database's own ids (tables sourceType, genericDataType and
+  // dataOrigin of the schema script).
 
   public enum SourceTypeEnum
   {
+    Online = 1,
+    Download = 2
   }
 
   public enum GenericDataTypeEnum : byte
   {
+    Analog = 1,
+    Binary = 2
   }
 
   public enum DataOriginEnum : byte
   {
+    Online = 1,
+    Download = 2
   }
 }

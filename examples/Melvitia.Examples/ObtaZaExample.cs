@@ -1,7 +1,9 @@
 using Melvitia.ObtaZa;
+using Melvitia.Types;
 
 // 003: checks a SQL Server (e.g. the stand-in, see README), creates the Melvitia database on it as the setup wizard
-// does (database, schema script, reader and writer logins) and checks it again under each login.
+// does (database, schema script, reader and writer logins), checks it again under each login, and stores a source,
+// a multilogger, a channel and a sample as the writer.
 static class ObtaZaExample
 {
     const string Db = "melvitia";
@@ -47,6 +49,18 @@ static class ObtaZaExample
             var result = Connect(user, user + "-pw").CheckServiceability();
             Console.WriteLine($"CheckServiceability as {user}: {result} - {result.ToFriendlyString()}");
         }
+
+        var writer = Connect("writer", "writer-pw");
+        var now = DateTime.Now;
+        now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
+        writer.procInsertSource(SourceTypeEnum.Download, "example", "stored by the example", now, now, out int source);
+        Console.WriteLine("procInsertSource: id_source " + source);
+        Console.WriteLine("procInsertMul(1001): " + writer.procInsertMul(1001, "Example multilogger", 1, source, false, 60, null));
+        writer.procInsertMulChannel(1001, 1, GenericDataTypeEnum.Analog, "air", "temperature", "C", 1, false, null, null,
+            DataOriginEnum.Download, source, out int channel, out int dataType);
+        Console.WriteLine($"procInsertMulChannel: id_virtual_channel {channel}, id_data_type {dataType}");
+        Console.WriteLine($"procInsertMulDataAnalog({now:s}, 21.5): " +
+            writer.procInsertMulDataAnalog(channel, now, source, new FloatAndState(21.5f), null, null, false, false, false));
     }
 
     /// <summary>Runs the schema script batch by batch, split on its "go" lines as the setup wizard splits it.</summary>

@@ -80,7 +80,7 @@ public class Ctx(Session s, TdsOut t, bool inProc)
     /// <summary>Ends a statement; SqlClient adds a counted statement's rows to ExecuteNonQuery's result unless it is a SELECT (0xC1).</summary>
     public void Done(long? rows, int cmd = 0xC3) => pending = (rows == null ? 0 : 0x10, rows ?? 0, cmd);
     public bool HasPending => pending != null;
-    public void Result(string[] cols, List<object[]> rows) { T.Result(cols, rows); Done(rows.Count, 0xC1); }
+    public void Result(string[] cols, List<object[]> rows) { Flush(true); T.Result(cols, rows); Done(rows.Count, 0xC1); }
 }
 
 public partial class Engine
@@ -96,7 +96,6 @@ public partial class Engine
     const string Paren = @"(\((?>[^()']+|'(?:[^']|'')*'|\((?<d>)|\)(?<-d>))*(?(d)(?!))\))";
     static readonly Regex IfRe = new(@"\Gif not exists \(select \* from sys\.(server|database)_principals where name ?= ?" + Str + @"\)", Opt);
     static readonly Regex ElseRe = new(@"\Gelse ", Opt);
-    static readonly Regex LitRe = new(Lit, Opt);
 
     public Engine(string saPassword)
     {
@@ -242,9 +241,9 @@ public partial class Engine
             Require(c.S, db, "INSERT", t);
             var cols = m.Groups[2].Value.Split(',').Select(Part).ToArray();
             int n = 0;
-            foreach (Match row in Regex.Matches(m.Groups[3].Value, @"\(([^()]*(?:'(?:[^']|'')*'[^()]*)*)\)"))
+            foreach (var row in SplitTop(m.Groups[3].Value))
             {
-                var vals = LitRe.Matches(row.Groups[1].Value).Select(v => Literal(v.Value)).ToArray();
+                var vals = SplitTop(row[1..^1]).Select(Literal).ToArray();
                 if (vals.Length != cols.Length) throw new SqlErr(110, "There are fewer columns in the INSERT statement than values specified in the VALUES clause.");
                 t.Insert(cols.Zip(vals).ToArray());
                 n++;
@@ -304,10 +303,10 @@ public partial class Engine
             Run(c, sql);
             if (!c.Flush(false)) t.Done(0xFD, 0, 0);
         }
-        catch (SqlErr e)
+        catch (Exception x)
         {
             c.Flush(true);
-            t.Error(e);
+            t.Error(x as SqlErr ?? new SqlErr(50000, "The SQL Server stand-in failed: " + x.Message));
             t.Done(0xFD, 2, 0);
         }
     }
@@ -494,6 +493,13 @@ public class Call
     public int Rc;
     public object this[string name] { get => A[name]; set => A[name] = value; }
     public Obj T(string name) => Db.Table(name);
+    public Call Set(string name, object value) { A[name] = value; return this; }
+
+    /// <summary>The first row of a table whose given columns equal the arguments of the same names (NULL matching NULL).</summary>
+    public Dictionary<string, object> Find(string table, params string[] cols) => T(table).Rows.FirstOrDefault(r => cols.All(col => Values.Same(r[col], A[col])));
+
+    /// <summary>Inserts the arguments of the given names into the columns of the same names; returns the identity value.</summary>
+    public int Add(string table, params string[] cols) => T(table).Insert(cols.Select(col => (col, A[col])).ToArray());
 
     /// <summary>Runs another procedure of the same database with positional arguments, as EXECUTE inside a body does.</summary>
     public Call Exec(string name, params object[] args)

@@ -210,11 +210,11 @@ public sealed class StandInServer : IDisposable
         string proc = nameLen == 0xFFFF ? (r.U16() == 10 ? null : "?") : r.Str(nameLen);
         r.U16(); // option flags
         var ps = new List<RpcParam>();
-        while (r.Pos < r.Data.Length) ps.Add(RpcParam.Read(r));
         var ctx = new Ctx(s, t, inProc: true);
         int rc = 0;
         try
         {
+            while (r.Pos < r.Data.Length) ps.Add(RpcParam.Read(r));
             if (proc == "?") throw new SqlErr(2812, "The stand-in supports only sp_executesql among the system procedures.");
             if (proc == null)
             {
@@ -228,10 +228,10 @@ public sealed class StandInServer : IDisposable
             }
             else rc = Engine.CallByName(ctx, proc, ps.ToDictionary(p => p.Name.TrimStart('@'), p => p.Value, StringComparer.OrdinalIgnoreCase));
         }
-        catch (SqlErr e)
+        catch (Exception x)
         {
             ctx.Flush(true);
-            t.Error(e);
+            t.Error(x as SqlErr ?? new SqlErr(50000, "The SQL Server stand-in failed: " + x.Message));
             t.Done(0xFE, 2, 0);
             return;
         }
@@ -268,9 +268,9 @@ public class RpcParam
                 v = r.Bytes(r.U8());
                 p.Value = v.Length == 0 ? null : type switch
                 {
-                    0x26 => v.Length == 8 ? BitConverter.ToInt64(v) : v.Length == 4 ? BitConverter.ToInt32(v) : v.Length == 2 ? BitConverter.ToInt16(v) : (int)v[0],
+                    0x26 => v.Length == 8 ? BitConverter.ToInt64(v) : v.Length == 4 ? BitConverter.ToInt32(v) : v.Length == 2 ? (object)(int)BitConverter.ToInt16(v) : (int)v[0],
                     0x68 => v[0] != 0,
-                    0x6D => v.Length == 8 ? BitConverter.ToDouble(v) : BitConverter.ToSingle(v),
+                    0x6D => v.Length == 8 ? BitConverter.ToDouble(v) : (double)BitConverter.ToSingle(v),
                     _ => Values.DateTime(v, BitConverter.IsLittleEndian),
                 };
                 return p;
@@ -331,8 +331,9 @@ public class TdsOut
 
     public void Error(SqlErr e)
     {
-        int len = 4 + 1 + 1 + 2 + e.Message.Length * 2 + 1 + 8 * 2 + 1 + 4;
-        U8(0xAA); U16(len); I32(e.Number); U8(1); U8(e.Class); UsVarChar(e.Message); BVarChar("STANDIN"); U8(0); I32(1);
+        const string server = "STANDIN";
+        U8(0xAA); U16(4 + 1 + 1 + 2 + e.Message.Length * 2 + 1 + server.Length * 2 + 1 + 4);
+        I32(e.Number); U8(1); U8(e.Class); UsVarChar(e.Message); BVarChar(server); U8(0); I32(1);
     }
 
     public void EnvChange(byte type, string now, string old)
