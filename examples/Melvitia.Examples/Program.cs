@@ -6,6 +6,7 @@ var examples = new Dictionary<string, Action<string[]>>
     ["types"] = TypesExample.Run,
     ["exceptions"] = ExceptionsExample.Run,
     ["xport"] = XPortExample.Run,
+    ["obtaza"] = ObtaZaExample.Run,
 };
 
 if (args.Length == 0 || !examples.TryGetValue(args[0], out var run))
