@@ -106,10 +106,12 @@ public partial class Engine
         return 0;
     };
 
+    static int FieldSize(char f) => f switch { 'i' or 'x' => 4, 'd' or 'f' => 8, _ => 1 };
+
     /// <summary>A batch procedure: decodes each record of @enc_data and runs the single-row procedure with it.</summary>
     static Func<Call, int> Batch(string single, string layout) => c =>
     {
-        int size = layout.Sum(f => f switch { 'i' or 'x' => 4, 'd' or 'f' => 8, _ => 1 });
+        int size = layout.Sum(FieldSize);
         var data = c["enc_data"] as byte[];
         if (c["rows_cnt"] is not int rows || (data?.Length ?? 0) != rows * size) return 1;
         int inserted = 0, ignored = 0;
@@ -128,7 +130,7 @@ public partial class Engine
                     'b' => b[0] != 0,
                     _ => (int)b[0],
                 });
-                at += f switch { 'i' or 'x' => 4, 'd' or 'f' => 8, _ => 1 };
+                at += FieldSize(f);
             }
             args.Insert(2, c["id_source"]);
             if (c.Exec(single, args.ToArray()).Rc == 0) inserted++; else ignored++;

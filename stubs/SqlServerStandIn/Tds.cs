@@ -143,6 +143,9 @@ public sealed class StandInServer : IDisposable
         net.Write(all.ToArray());
     }
 
+    // The version reported in PRELOGIN and LOGINACK: 11.0.2100 (SQL Server 2012).
+    static readonly byte[] Version = [11, 0, 0x08, 0x34];
+
     static void PreLogin(TdsOut t)
     {
         // Options VERSION, ENCRYPTION (2 = not supported), INSTOPT, THREADID, MARS; then their data.
@@ -150,7 +153,7 @@ public sealed class StandInServer : IDisposable
         int off = lens.Length * 5 + 1;
         for (int i = 0; i < lens.Length; i++) { t.U8((byte)i); t.U16BE(off); t.U16BE(lens[i]); off += lens[i]; }
         t.U8(0xFF);
-        t.Raw([11, 0, 0x08, 0x34, 0, 0, 2, 0, 0, 0, 0, 0, 0]);
+        t.Raw([.. Version, 0, 0, 2, 0, 0, 0, 0, 0, 0]);
     }
 
     bool Login7(Session s, byte[] d, TdsOut t, ref int packetSize)
@@ -179,7 +182,7 @@ public sealed class StandInServer : IDisposable
         t.EnvChange(1, s.Db, "master");
         t.EnvChangeBytes(7, [0x09, 0x04, 0xD0, 0x00, 0x34], []); // SQL_Latin1_General_CP1_CI_AS
         const string prog = "Microsoft SQL Server";
-        t.U8(0xAD); t.U16(10 + prog.Length * 2); t.U8(1); t.Raw([0x74, 0, 0, 4]); t.BVarChar(prog); t.Raw([11, 0, 0x08, 0x34]);
+        t.U8(0xAD); t.U16(10 + prog.Length * 2); t.U8(1); t.Raw([0x74, 0, 0, 4]); t.BVarChar(prog); t.Raw(Version);
         t.EnvChange(4, packetSize.ToString(), "4096");
         t.Done(0xFD, 0, 0);
         return true;
