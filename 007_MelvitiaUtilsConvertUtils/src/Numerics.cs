@@ -47,12 +47,11 @@ namespace Melvitia.Utils.ConvertUtils
                 throw new ArgumentException(StrConst.FixExceptionCntLessThanBCDNeeds);
             }
 
-            // The least significant pair is written first (little-endian BCD), and the bytes above
-            // the required count are filled with 0x00. This is the opposite order to
-            // BcdToInt(byte[], ...).
+            // The most significant pair is written first, as BcdToInt(byte[], ...) reads it, and the
+            // leading bytes above the required count are filled with 0x00.
             for (var i = 0; i < count; i++)
             {
-                bytes[offset + i] = IntToBcd(value % 100);
+                bytes[offset + count - 1 - i] = IntToBcd(value % 100);
                 value /= 100;
             }
         }

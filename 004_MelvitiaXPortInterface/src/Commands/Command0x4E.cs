@@ -66,9 +66,9 @@ namespace Melvitia.XPortInterface.Commands
             } //MPT location not aviable
 
         //#command
-            // The serial number travels in reversed byte order after the 0x4E command byte, so
-            // snBcd[3] is sent first.
-            byte[] attachedDataFlags = new byte[] { 0x00, 0x00, 0x00, 0x4E, snBcd[3], snBcd[2], snBcd[1], snBcd[0] };
+            // The serial number follows the 0x4E command byte, most significant pair first, in the
+            // order that the replies carry it.
+            byte[] attachedDataFlags = new byte[] { 0x00, 0x00, 0x00, 0x4E, snBcd[0], snBcd[1], snBcd[2], snBcd[3] };
             udpClient.Send(attachedDataFlags, attachedDataFlags.Length, 
                 IPAddress.Broadcast.ToString(), PORT_FIND_DEVICE); 
 

@@ -7,11 +7,15 @@ namespace Melvitia.Tests.ConvertUtils
     public class ConvertUtilsTests
     {
         [Fact]
-        public void BcdWritesLowPairFirstAndReadsHighPairFirst()
+        public void BcdWritesAndReadsHighPairFirst()
         {
             var b = new byte[4];
             Numerics.IntToBcd(12345678, b, 0, 4);
-            Assert.Equal(new byte[] { 0x78, 0x56, 0x34, 0x12 }, b);
+            Assert.Equal(new byte[] { 0x12, 0x34, 0x56, 0x78 }, b);
+            Assert.Equal(12345678, Numerics.BcdToInt(b, 0, 4));
+            Numerics.IntToBcd(1234, b, 1, 3);
+            Assert.Equal(new byte[] { 0x12, 0x00, 0x12, 0x34 }, b);
+            Assert.Equal(1234, Numerics.BcdToInt(b, 1, 3));
             Assert.Equal(12345678, Numerics.BcdToInt(new byte[] { 0x12, 0x34, 0x56, 0x78 }, 0, 4));
             Assert.Equal(12345678, Numerics.BcdSnToInt(new byte[] { 0, 0x12, 0x34, 0x56, 0x78 }, 1));
             Assert.Equal(1234, Numerics.BcdToInt((ushort)0x1234));
