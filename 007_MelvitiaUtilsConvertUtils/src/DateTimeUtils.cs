@@ -154,6 +154,7 @@ namespace Melvitia.Utils.ConvertUtils
         public DateTime LastTimeReaded { get; private set; }
         public DateTime TimeOfLastReading { get; private set; }
         private DateTime lastValue = new DateTime();
+        private readonly object readingLock = new object();
 
         // event args
         public class DeviceDateTimeTimerArgs : EventArgs
@@ -188,7 +189,11 @@ namespace Melvitia.Utils.ConvertUtils
         /// </summary>
         void timer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            DateTime toShow = DateTime.Now.Add(LastTimeReaded - TimeOfLastReading);
+            DateTime toShow;
+            lock (readingLock)
+            {
+                toShow = DateTime.Now.Add(LastTimeReaded - TimeOfLastReading);
+            }
             // Only the Second component is compared. The initial lastValue has Second 0, so the
             // first event is skipped if the first tick falls in second 0 of a minute.
             if (lastValue.Second != toShow.Second)
@@ -212,12 +217,16 @@ namespace Melvitia.Utils.ConvertUtils
 
         /// <summary>
         /// Both values should come from the same reading, because only their difference is used.
-        /// They are written separately, so a tick between the two writes can use a mixed pair.
+        /// They are written together under the lock that the tick reads them under, so a tick
+        /// never uses a mixed pair.
         /// </summary>
         public void ActualizeLastTimeReaded(DateTime lastTimeReaded, DateTime timeOfLastReading)
         {
-            LastTimeReaded = lastTimeReaded;
-            TimeOfLastReading = timeOfLastReading;
+            lock (readingLock)
+            {
+                LastTimeReaded = lastTimeReaded;
+                TimeOfLastReading = timeOfLastReading;
+            }
         }
 
         #region IDisposable Members
