@@ -188,7 +188,7 @@ namespace Melvitia.Types
                                                 // without '=' throws IndexOutOfRangeException, which
                                                 // falls into the catch and resets identity to the
                                                 // defaults.
-                                                Company = line.Split(splits, StringSplitOptions.None)[1];
+                                                Company = line.Split(splits, 2, StringSplitOptions.None)[1];
                                                 companyFolderPart = Company;
                                                 // The short name fills in CompanyLong only until an
                                                 // explicit long name has been read, whatever order
@@ -201,14 +201,14 @@ namespace Melvitia.Types
                                         }
                                         if (line.Contains(CompanyLongString))
                                         {
-                                            CompanyLong = line.Split(splits, StringSplitOptions.None)[1];
+                                            CompanyLong = line.Split(splits, 2, StringSplitOptions.None)[1];
                                             companyLongReaded = true;
                                         }
                                         if (line.Contains(appNameString))
                                         {
                                             if (!line.Contains(appNameLongString))
                                             {
-                                                AppName = line.Split(splits, StringSplitOptions.None)[1];
+                                                AppName = line.Split(splits, 2, StringSplitOptions.None)[1];
                                                 // This follows the same rule as Company and
                                                 // CompanyLong: the short name stands in for the long
                                                 // name until an explicit long name appears.
@@ -220,7 +220,7 @@ namespace Melvitia.Types
                                         }
                                         if (line.Contains(appNameLongString))
                                         {
-                                            AppNameLong = line.Split(splits, StringSplitOptions.None)[1];
+                                            AppNameLong = line.Split(splits, 2, StringSplitOptions.None)[1];
                                             appNameLongReaded = true;
                                         }
 

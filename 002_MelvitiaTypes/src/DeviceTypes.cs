@@ -356,26 +356,27 @@ namespace Melvitia.Types
         /// "Kind" is parsed as hex, and a missing or malformed value throws.
         /// </summary>
         public void LoadAlternative(string asourcefile) {   
-            XmlTextReader textReader = new XmlTextReader(asourcefile);
-            // DTDs are ignored and no external resources are resolved while the file is read.
-            textReader.DtdProcessing = DtdProcessing.Ignore;
-            textReader.XmlResolver = null;
-            XmlReader reader = textReader;
-            bool read = reader.Read();
-            while (read) {
-                XmlNodeType nType = reader.NodeType;
-                if (nType == XmlNodeType.Element && reader.Name.Equals("Device") && reader.HasAttributes) {
-                    String kind =  reader["Kind"];
-                    UInt16 id = UInt16.Parse(kind, System.Globalization.NumberStyles.HexNumber);
-                    if (typeTable.ContainsKey(id)) {
-                        // ReadElementContentAsString already leaves the reader on the node after
-                        // the element, so that node is examined without another Read. It throws
-                        // if the element has child elements.
-                        typeTable[id] = reader.ReadElementContentAsString();
-                        continue;
+            using (XmlTextReader textReader = new XmlTextReader(asourcefile)) {
+                // DTDs are ignored and no external resources are resolved while the file is read.
+                textReader.DtdProcessing = DtdProcessing.Ignore;
+                textReader.XmlResolver = null;
+                XmlReader reader = textReader;
+                bool read = reader.Read();
+                while (read) {
+                    XmlNodeType nType = reader.NodeType;
+                    if (nType == XmlNodeType.Element && reader.Name.Equals("Device") && reader.HasAttributes) {
+                        String kind =  reader["Kind"];
+                        UInt16 id = UInt16.Parse(kind, System.Globalization.NumberStyles.HexNumber);
+                        if (typeTable.ContainsKey(id)) {
+                            // ReadElementContentAsString already leaves the reader on the node after
+                            // the element, so that node is examined without another Read. It throws
+                            // if the element has child elements.
+                            typeTable[id] = reader.ReadElementContentAsString();
+                            continue;
+                        }
                     }
+                    read = reader.Read();
                 }
-                read = reader.Read();
             }
         }
 
