@@ -33,8 +33,9 @@ namespace Melvitia.XPortInterface
         public event EventHandler CompleteFindDeviceEvent;
         /// <summary>
         /// One wait handle per responder. The search waits on all of them before moving to the next
-        /// adapter. The dictionary is cleared at the start of each run, so later adapters wait on
-        /// handles that are already set.
+        /// adapter. The dictionary is cleared, and its handles disposed, at the start of each run, so
+        /// later adapters wait on handles that are already set. Pool threads look handles up while
+        /// the search adds new ones, so both lock the dictionary.
         /// </summary>
         private Dictionary<XPortInterfaceDataTypes.XPortInterfaceItem, ManualResetEvent> resetEvents 
                             = new Dictionary<XPortInterfaceDataTypes.XPortInterfaceItem, ManualResetEvent>();
@@ -60,8 +61,18 @@ namespace Melvitia.XPortInterface
 
         //#command for find devices 
             byte[] attachedDataFlags = new byte[] { 0x00, 0x00, 0x00, 0xf6 };
-            udpClient.Send(attachedDataFlags, attachedDataFlags.Length, 
+            try
+            {
+                udpClient.Send(attachedDataFlags, attachedDataFlags.Length, 
                                                 IPAddress.Broadcast.ToString(), PORT_FIND_DEVICE); 
+            }
+            catch
+            {
+                // Like an address whose port cannot be bound, the adapter is skipped, and its port
+                // released.
+                udpClient.Close();
+                return;
+            }
 
             byte[] receivedData = new byte[1024];
             #region recieve returned answer
@@ -82,7 +93,10 @@ namespace Melvitia.XPortInterface
                             DATA_IDX_MAC);
                         // The handle must be registered before the work item is queued, because
                         // DoWork looks it up by item.
-                        resetEvents.Add(fd, new ManualResetEvent(false));
+                        lock (resetEvents)
+                        {
+                            resetEvents.Add(fd, new ManualResetEvent(false));
+                        }
                         ThreadPool.QueueUserWorkItem(new 
                             WaitCallback(DoWork), fd);
                     }
@@ -97,9 +111,12 @@ namespace Melvitia.XPortInterface
             #endregion //recieve returned answer
             if (resetEvents.Count > 0)
             {
-                // WaitAll accepts at most 64 handles, so more than 64 responders in one run would
-                // make it throw.
-                WaitHandle.WaitAll(resetEvents.Values.ToArray());
+                // One handle at a time: WaitAll accepts at most 64 handles, and a run may have more
+                // responders.
+                foreach (ManualResetEvent resetEvent in resetEvents.Values.ToArray())
+                {
+                    resetEvent.WaitOne();
+                }
             }
         }
 
@@ -112,7 +129,10 @@ namespace Melvitia.XPortInterface
             XPortInterfaceDataTypes.FindDeviceItem item = state as XPortInterfaceDataTypes.FindDeviceItem;
             GetDataFromDevices(item);
             AddDevice(item);
-            resetEvents[item].Set();
+            lock (resetEvents)
+            {
+                resetEvents[item].Set();
+            }
         }
 
         private void AddDevice(XPortInterfaceDataTypes.FindDeviceItem di)
@@ -152,6 +172,10 @@ namespace Melvitia.XPortInterface
                 // FindDeviceList keeps the results of the earlier run.
                 findDeviceList = new List<XPortInterfaceDataTypes.XPortInterfaceItem>();
                 lockerDeviceList = new object();
+                foreach (ManualResetEvent resetEvent in resetEvents.Values)
+                {
+                    resetEvent.Dispose();
+                }
                 resetEvents.Clear();
                 FindDeviceWorking = true;
                 bool tackenDevice = false; //tacked or not tacked

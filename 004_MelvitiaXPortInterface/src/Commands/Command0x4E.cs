@@ -42,7 +42,7 @@ namespace Melvitia.XPortInterface.Commands
 
         /// <summary>
         /// Returns false when the local discovery port cannot be bound on this address, for example
-        /// because another process already holds it.
+        /// because another process already holds it, or when the query cannot be broadcast from it.
         /// </summary>
         private bool SearchCommand0x4EOverNIC(IPAddress addressInteraface,
             int serialNumber, out XPortInterfaceDataTypes.Command0x4EItem deviceItem)
@@ -69,8 +69,18 @@ namespace Melvitia.XPortInterface.Commands
             // The serial number follows the 0x4E command byte, most significant pair first, in the
             // order that the replies carry it.
             byte[] attachedDataFlags = new byte[] { 0x00, 0x00, 0x00, 0x4E, snBcd[0], snBcd[1], snBcd[2], snBcd[3] };
-            udpClient.Send(attachedDataFlags, attachedDataFlags.Length, 
-                IPAddress.Broadcast.ToString(), PORT_FIND_DEVICE); 
+            try
+            {
+                udpClient.Send(attachedDataFlags, attachedDataFlags.Length, 
+                    IPAddress.Broadcast.ToString(), PORT_FIND_DEVICE); 
+            }
+            catch
+            {
+                // Like an address whose port cannot be bound, the adapter is skipped, and its port
+                // released.
+                udpClient.Close();
+                return false;
+            }
 
             byte[] receivedData = new byte[1024];
         #region recieve returned answer

@@ -89,6 +89,48 @@ public class XPortInterfaceTests
     }
 
     [Fact]
+    public void OneSearchTakesMoreThanSixtyFourResponders()
+    {
+        // The search's broadcast also reaches this machine: 65 more responders on loopback addresses answer it, and
+        // then each query. WaitHandle.WaitAll takes at most 64 handles.
+        var responders = Enumerable.Range(2, 65).Select(i => new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0." + i), 30718))).ToList();
+        var broadcast = new UdpClient(new IPEndPoint(IPAddress.Broadcast, 30718));
+        responders.ForEach(r => Serve(r, from => r.Send(new byte[30], 30, from)));
+        Serve(broadcast, from => responders.ForEach(r => r.Send(new byte[30], 30, from)));
+        try
+        {
+            var find = new FindDevice(300);
+            for (int run = 0; run < 2; run++)
+            {
+                Assert.True(find.StartFindDevice());
+                Assert.Equal(67, find.FindDeviceList.Count);
+            }
+        }
+        finally
+        {
+            responders.Add(broadcast);
+            responders.ForEach(r => r.Dispose());
+        }
+    }
+
+    // Answers each datagram on a thread of its own until the client is disposed.
+    private static void Serve(UdpClient client, Action<IPEndPoint> answer) => new Thread(() =>
+    {
+        try
+        {
+            while (true)
+            {
+                IPEndPoint from = null;
+                client.Receive(ref from);
+                answer(from);
+            }
+        }
+        catch (Exception)
+        {
+        }
+    }) { IsBackground = true }.Start();
+
+    [Fact]
     public void SerialNumberOutOfRangeLeavesThePortFree()
     {
         var command = new Command0x4E(300);
