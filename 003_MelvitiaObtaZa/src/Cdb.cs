@@ -121,10 +121,10 @@ namespace Melvitia.ObtaZa
       // whether the database exists.
       using (CdbContext dbC = new CdbContext(connStrWithoutDatabase))
       {
-        int timeout;
+        int? timeout;
         try
         {
-          timeout = dbC.Database.Connection.ConnectionTimeout;
+          timeout = dbC.Database.CommandTimeout;
           // Lowered only while the connection opens and restored in finally, so later commands on
           // this context get their usual timeout.
           dbC.Database.CommandTimeout = 3;

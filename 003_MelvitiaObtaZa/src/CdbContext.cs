@@ -553,8 +553,8 @@ namespace Melvitia.ObtaZa
             bool alarm_2)
         {
             // The values here are plain, non-nullable types and are sent as they are. Only
-            // quantity_name, data_unit, the two binary descriptions and the three values are mapped
-            // to DBNull. No return code is captured; failure shows only as an exception.
+            // description, quantity_name, data_unit, the two binary descriptions and the three values
+            // are mapped to DBNull. No return code is captured; failure shows only as an exception.
             try
             {
                 SqlParameter NEW_SAMPLE = new SqlParameter("@new_sample", SqlDbType.Bit);
@@ -577,9 +577,7 @@ namespace Melvitia.ObtaZa
                 NEW_SAMPLE.Value = new_sample;
                 PHYS_CHAN_NUMBER.Value = phys_chan_number;
                 ID_GENERIC_DATA_TYPE.Value = id_generic_data_type;
-                // description is assigned without a DBNull mapping, so a null here leaves the
-                // parameter Value null.
-                DESCRIPTION.Value = description;
+                DESCRIPTION.Value = description == null ? DBNull.Value : (object)description;
                 QUANTITY_NAME.Value = quantity_name == null ? DBNull.Value : (object)quantity_name;
                 DATA_UNIT.Value = data_unit == null ? DBNull.Value : (object)data_unit;
                 DECIMAL_PLACES.Value = decimal_places;
