@@ -138,12 +138,12 @@ namespace Melvitia.Setup.Common
                                 "SOFTWARE\\Microsoft\\Microsoft SQL Server\\{0}\\MSSQLServer\\SuperSocketNetLib\\Tcp",
                                  item.RegKeyName)))
                     {
-                        // Is TCP enabled?
-                        object enabledVal = subKey.GetValue("Enabled");
+                        // Is TCP enabled? Not when the key is missing.
+                        object enabledVal = subKey?.GetValue("Enabled");
                         item.TcpEnabled = ((enabledVal != null) && ((int)enabledVal == 1));
 
                         // Listening on all IP addresses?
-                        object listenOnAllIPsVal = subKey.GetValue("ListenOnAllIPs");
+                        object listenOnAllIPsVal = subKey?.GetValue("ListenOnAllIPs");
                         item.ListenOnAllIPs = ((listenOnAllIPsVal != null) && ((int)listenOnAllIPsVal == 1));
                     }
 
@@ -153,8 +153,12 @@ namespace Melvitia.Setup.Common
                                 "SOFTWARE\\Microsoft\\Microsoft SQL Server\\{0}\\Setup",
                                  item.RegKeyName)))
                     {
-                        // Major version number.
-                        item.SetVersion((string)subKey.GetValue("Version"));
+                        // Major version number. Without the key (a partly removed instance) the
+                        // version stays unknown.
+                        if (subKey != null)
+                        {
+                            item.SetVersion((string)subKey.GetValue("Version"));
+                        }
                     }
                 }
             }

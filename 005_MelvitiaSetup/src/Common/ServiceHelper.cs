@@ -89,13 +89,20 @@ namespace Melvitia.Setup.Common
         {
             using (ServiceController sc = new ServiceController(serviceName)) 
             {
-                switch(sc.Status) 
+                try
                 {
-                    case ServiceControllerStatus.Stopped:
-                        return ServiceBaseState.Stopped;
+                    switch(sc.Status) 
+                    {
+                        case ServiceControllerStatus.Stopped:
+                            return ServiceBaseState.Stopped;
 
-                    case ServiceControllerStatus.Running:
-                        return ServiceBaseState.Running;
+                        case ServiceControllerStatus.Running:
+                            return ServiceBaseState.Running;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // The service is not installed.
                 }
 
                 return ServiceBaseState.Other;

@@ -231,7 +231,7 @@ namespace Melvitia.Setup.VM.Pages
                 finally
                 {
                     // The step list is rebuilt even when the check throws or returns early, so the
-                    // page always shows the current flags; the restricted writer has no row here.
+                    // page always shows the current flags.
                     vm.Steps.Clear();
 
                     StepInfo item;
@@ -249,6 +249,14 @@ namespace Melvitia.Setup.VM.Pages
 			            Task=vm.ReaderTask,
 			            Result=vm.ReaderText,
 			            SuccDone=vm.IsReaderCreated
+	                };
+	                vm.Steps.Add(item);
+	                
+	                item=new StepInfo()
+                    {
+			            Task=vm.ReaderExtraTask,
+			            Result=vm.ReaderExtraText,
+			            SuccDone=vm.IsReaderExtraCreated
 	                };
 	                vm.Steps.Add(item);
 	                          

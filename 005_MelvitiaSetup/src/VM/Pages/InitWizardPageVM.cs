@@ -164,10 +164,8 @@ namespace Melvitia.Setup.VM.Pages
                 case InitWizTypeEnum.GenPwdsAutomatically:
                     mainWindowVM.InitPars.SaPwd = GenAlfaNumPwd(8);
                     mainWindowVM.InitPars.WriterPwd = GenAlfaNumPwd(8);
-                    // The reader passwords are generated shorter, 4 characters, than the sa and
-                    // writer ones, 8.
-                    mainWindowVM.InitPars.ReaderPwd = GenAlfaNumPwd(4);
-                    mainWindowVM.InitPars.ReaderExtraPwd = GenAlfaNumPwd(4);
+                    mainWindowVM.InitPars.ReaderPwd = GenAlfaNumPwd(8);
+                    mainWindowVM.InitPars.ReaderExtraPwd = GenAlfaNumPwd(8);
 
                     mainWindowVM.InitPars.IsSet = true;
                     return true;

@@ -371,7 +371,7 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 						vm.TcpConfiguredText = vm.ServiceStateText = vm.SaPwdKnownText = WAITING_FOR_SQLSRV_INSTALL;
 						return;
 					}
-					if (!vm.InstanceInfo.VerInfo.SupportedByCDB)
+					if (vm.InstanceInfo.VerInfo == null || !vm.InstanceInfo.VerInfo.SupportedByCDB)
 					{
 						vm.CdbInstanceFoundButNotSupported = true;
 						vm.CdbInstanceText = LocalStr.Installedbutoldnotsupportedversion;
@@ -559,11 +559,12 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 				};
 				using (Process proc = Process.Start(si))
 				{
-					// Both streams are read only after exit. If the installer fills a pipe buffer
-					// before exiting, this wait never returns.
-					proc.WaitForExit();
+					// Both streams are read while the installer runs, so it never blocks on a full
+					// pipe buffer.
+					var error = proc.StandardError.ReadToEndAsync();
 					Output = proc.StandardOutput.ReadToEnd();
-					Error = proc.StandardError.ReadToEnd();
+					proc.WaitForExit();
+					Error = error.Result;
 					ExitCode = proc.ExitCode;
 				}
 

@@ -1,7 +1,10 @@
+using System;
 using System.Diagnostics;
 using System.IO;
+using System.Windows;
 using Melvitia.GUICompoment.MVVMCommon;
 using Melvitia.Setup.Views.Pages;
+using WPFCustomMessageBox;
 
 namespace Melvitia.Setup.VM.Pages
 {
@@ -54,7 +57,8 @@ namespace Melvitia.Setup.VM.Pages
 
 		/// <summary>
 		/// Each installer runs to completion while the wizard window is hidden. A relative path
-		/// resolves against the current directory, not the executable's folder.
+		/// resolves against the current directory, not the executable's folder; an installer that
+		/// cannot be started is reported in a message.
 		/// </summary>
 		void Run(string filename)
 		{
@@ -69,6 +73,10 @@ namespace Melvitia.Setup.VM.Pages
 				{
 					proc.WaitForExit();
 				}
+			}
+			catch (Exception ex)
+			{
+				CustomMessageBox.ShowOK(ex.Message, LocalStr.Error, LocalStr.DLG_Ok, MessageBoxImage.Error);
 			}
 			finally
 			{
