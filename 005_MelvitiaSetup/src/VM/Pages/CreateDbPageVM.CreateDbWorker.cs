@@ -66,7 +66,7 @@ namespace Melvitia.Setup.VM.Pages
                                 if(dataDir==null || logDir==null)// new versions, 2012 and higher
                                 {
                                     using(var regParametersKey=regMachine.OpenSubKey(
-                                        @"SOFTWARE\Microsoft\Microsoft SQL Server\" + vm.mainWindowVM.Parameters.InstanceInfo.RegKeyName + @"\MSSQLServer\Parameters",false))
+                                        @"SOFTWARE\Microsoft\Microsoft SQL Server\" + vm.mainWindowVM.Parameters.InstanceInfo.RegKeyName + @"\MSSQLServer\Parameters",true))
                                     {
                                         if(dataDir==null)
                                         {
