@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Runs CMD in a host-side network namespace whose only non-loopback interface is a veth end facing the XPort device stand-in.
 # Usage (as root, after dotnet build Melvitia.sln): stubs/netns.sh CMD...
-# Discovery broadcasts on every IPv4 adapter, so 004 runs only in here: nothing is bridged or routed toward the real interfaces.
+# Discovery broadcasts on every IPv4 adapter, so Melvitia.XPortInterface runs only in here: nothing is bridged or routed toward the real interfaces.
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
 devices="$here/XPortDeviceStandIn/devices.txt"

@@ -1,6 +1,6 @@
 using Melvitia.Utils.ConvertUtils;
 
-// 007: BCD serial numbers, device floats, device timestamps, net masks and pressure units.
+// Melvitia.Utils.ConvertUtils: BCD serial numbers, device floats, device timestamps, net masks and pressure units.
 static class ConvertUtilsExample
 {
     public static void Run(string[] args)

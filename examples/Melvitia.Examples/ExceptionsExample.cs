@@ -1,6 +1,6 @@
 using Melvitia.Exceptions;
 
-// 006: device-communication errors, turned into a WCF fault and explained for the user and a log.
+// Melvitia.Exceptions: device-communication errors, turned into a WCF fault and explained for the user and a log.
 static class ExceptionsExample
 {
     public static void Run(string[] args)

@@ -1,7 +1,7 @@
 using Melvitia.ObtaZa;
 using Melvitia.Types;
 
-// 003: checks a SQL Server (e.g. the stand-in, see README), creates the Melvitia database on it as the setup wizard
+// Melvitia.ObtaZa: checks a SQL Server (e.g. the stand-in, see README), creates the Melvitia database on it as the setup wizard
 // does (database, schema script, reader and writer logins), checks it again under each login, and stores a source,
 // a multilogger, a channel and a sample as the writer.
 static class ObtaZaExample
@@ -79,8 +79,8 @@ static class ObtaZaExample
     static string FindScript()
     {
         for (var dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
-            if (File.Exists(Path.Combine(dir, "005_MelvitiaSetup", "SYSTEM", "dldb_mssql_script.sql")))
-                return Path.Combine(dir, "005_MelvitiaSetup", "SYSTEM", "dldb_mssql_script.sql");
-        throw new FileNotFoundException("005_MelvitiaSetup/SYSTEM/dldb_mssql_script.sql not found; give its path as the third argument");
+            if (File.Exists(Path.Combine(dir, "src", "Melvitia.Setup", "SYSTEM", "dldb_mssql_script.sql")))
+                return Path.Combine(dir, "src", "Melvitia.Setup", "SYSTEM", "dldb_mssql_script.sql");
+        throw new FileNotFoundException("src/Melvitia.Setup/SYSTEM/dldb_mssql_script.sql not found; give its path as the third argument");
     }
 }

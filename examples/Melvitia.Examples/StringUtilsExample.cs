@@ -1,7 +1,7 @@
 using System.Text;
 using Melvitia.StringUtils;
 
-// 001: indenting text, list items, truncation and zero-terminated strings.
+// Melvitia.StringUtils: indenting text, list items, truncation and zero-terminated strings.
 static class StringUtilsExample
 {
     public static void Run(string[] args)

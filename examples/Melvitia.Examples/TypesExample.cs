@@ -1,6 +1,6 @@
 using Melvitia.Types;
 
-// 002: device names by type code, firmware versions and readings with their states.
+// Melvitia.Types: device names by type code, firmware versions and readings with their states.
 static class TypesExample
 {
     public static void Run(string[] args)

@@ -1,7 +1,7 @@
 using Melvitia.XPortInterface;
 using Melvitia.XPortInterface.Commands;
 
-// 004: lists the adapters, finds the devices on them, then one device by the serial number given (default 12345678).
+// Melvitia.XPortInterface: lists the adapters, finds the devices on them, then one device by the serial number given (default 12345678).
 // Discovery broadcasts on every adapter: run it only through stubs/netns.sh, which gives it the device stand-in.
 static class XPortExample
 {

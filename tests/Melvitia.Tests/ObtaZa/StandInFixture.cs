@@ -31,9 +31,9 @@ public sealed class StandInFixture : IDisposable
     {
         Cdb().ExecuteStoreCommand("CREATE DATABASE " + database);
         var dir = AppContext.BaseDirectory;
-        while (!Directory.Exists(Path.Combine(dir, "005_MelvitiaSetup"))) dir = Path.GetDirectoryName(dir);
+        while (!Directory.Exists(Path.Combine(dir, "src", "Melvitia.Setup"))) dir = Path.GetDirectoryName(dir);
         var batch = new List<string>();
-        foreach (var line in File.ReadLines(Path.Combine(dir, "005_MelvitiaSetup", "SYSTEM", "dldb_mssql_script.sql")).Append("go"))
+        foreach (var line in File.ReadLines(Path.Combine(dir, "src", "Melvitia.Setup", "SYSTEM", "dldb_mssql_script.sql")).Append("go"))
         {
             if (line.Trim().ToLower() != "go") { batch.Add(line); continue; }
             if (string.Join("\n", batch).Trim() is { Length: > 0 } sql) Cdb(database).ExecuteStoreCommand(sql);
