@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Melvitia.StringUtils.Constants;
 
 namespace Melvitia.StringUtils
 {
@@ -22,12 +23,12 @@ namespace Melvitia.StringUtils
 
             if (dest == null)
             {
-                throw new ArgumentNullException("dest");
+                throw new ArgumentNullException(StrConst.FixExceptionDest);
             }
 
             if (indentSpacesCnt < 0)
             {
-                throw new ArgumentOutOfRangeException("identSpacesCnt");
+                throw new ArgumentOutOfRangeException(StrConst.FixExceptionIdentSpacesCnt);
             }
 
             
