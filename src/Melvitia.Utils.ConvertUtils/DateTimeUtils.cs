@@ -19,18 +19,17 @@ namespace Melvitia.Utils.ConvertUtils
         {
             // The epoch is 1 January 2000 and the result has DateTimeKind.Unspecified, so no time
             // zone is applied in either direction.
-            DateTime result = new DateTime(2000, 1, 1);
-            byte[] ints = new byte[4];
+            DateTime startDate = new DateTime(2000, 1, 1);
+            byte[] seconds = new byte[4];
             // The device stores the two 16-bit halves swapped: bytes 2,3 hold the low word and
             // bytes 0,1 the high word, each little-endian. Raw 0x00 0x01 0x02 0x00 becomes
             // 0x00010002 = 65538 s, i.e. 2000-01-01 18:12:18.
-            ints[0] = aBytes[aIndex + 2];
-            ints[1] = aBytes[aIndex + 3];
-            ints[2] = aBytes[aIndex];
-            ints[3] = aBytes[aIndex + 1];
+            seconds[0] = aBytes[aIndex + 2];
+            seconds[1] = aBytes[aIndex + 3];
+            seconds[2] = aBytes[aIndex];
+            seconds[3] = aBytes[aIndex + 1];
 
-            uint tmpInt = BitConverter.ToUInt32(ints, 0);
-            return result.AddSeconds(tmpInt);
+            return startDate.AddSeconds(BitConverter.ToUInt32(seconds, 0));
         }
 
         /// <summary>
@@ -45,16 +44,15 @@ namespace Melvitia.Utils.ConvertUtils
             // Dates before 2000 give negative seconds, and the cast to uint of a negative double
             // does not produce a meaningful timestamp. The cast also drops fractional seconds.
             DateTime startDate = new DateTime(2000, 1, 1);
-            TimeSpan sh = aDt - startDate;
-            byte[] ints = new byte[4];
-            ints = BitConverter.GetBytes((uint)sh.TotalSeconds);
+            TimeSpan elapsed = aDt - startDate;
+            byte[] seconds = BitConverter.GetBytes((uint)elapsed.TotalSeconds);
 
             // Inverse of MSPBytesToDateTime: the high word goes first and the low word second,
             // each little-endian.
-            aBytes[aIndex] = ints[2];
-            aBytes[aIndex + 1] = ints[3];
-            aBytes[aIndex + 2] = ints[0];
-            aBytes[aIndex + 3] = ints[1];
+            aBytes[aIndex] = seconds[2];
+            aBytes[aIndex + 1] = seconds[3];
+            aBytes[aIndex + 2] = seconds[0];
+            aBytes[aIndex + 3] = seconds[1];
         }
         #endregion
 
@@ -70,16 +68,15 @@ namespace Melvitia.Utils.ConvertUtils
         {
             // Plain little-endian uint seconds since 2000 with no word swap, unlike the Multiloger
             // layout. The range reaches about year 2136.
-            DateTime result = new DateTime(2000, 1, 1);
-            byte[] ints = new byte[4];
+            DateTime startDate = new DateTime(2000, 1, 1);
+            byte[] seconds = new byte[4];
 
             for (int i = 0; i < 4; i++)
             {
-                ints[i] = aBytes[i + aIndex];
+                seconds[i] = aBytes[i + aIndex];
             }
 
-            uint tmpInt = BitConverter.ToUInt32(ints, 0);
-            return result.AddSeconds(tmpInt);
+            return startDate.AddSeconds(BitConverter.ToUInt32(seconds, 0));
         }
 
         /// <summary>
@@ -92,13 +89,12 @@ namespace Melvitia.Utils.ConvertUtils
         public static void DateTimeToBytes(DateTime aDt, byte[] aBytes, int aIndex)
         {
             DateTime startDate = new DateTime(2000, 1, 1);
-            TimeSpan sh = aDt - startDate;
-            byte[] ints = new byte[4];
-            ints = BitConverter.GetBytes((uint)sh.TotalSeconds);
+            TimeSpan elapsed = aDt - startDate;
+            byte[] seconds = BitConverter.GetBytes((uint)elapsed.TotalSeconds);
 
             for (int i = 0; i < 4; i++)
             {
-                aBytes[i + aIndex] = ints[i];
+                aBytes[i + aIndex] = seconds[i];
             }
         }
 
@@ -118,22 +114,20 @@ namespace Melvitia.Utils.ConvertUtils
             }
 
             // Signed, so the span may be negative. new TimeSpan(0, 0, s) accepts any int value.
-            int tmpInt = BitConverter.ToInt32(seconds, 0);
-            return new TimeSpan(0, 0, tmpInt);
+            return new TimeSpan(0, 0, BitConverter.ToInt32(seconds, 0));
         }
 
         /// <summary>
         /// Convert TimeSpan to bytes
         /// </summary>
-        /// <param name="aDt">input TimeSpan</param>
+        /// <param name="aTimeSpan">input TimeSpan</param>
         /// <param name="aBytes">output byte array</param>
         /// <param name="aIndex">index where to write bytes</param>
-        public static void TimeSpanToBytes(TimeSpan aDt, byte[] aBytes, int aIndex)
+        public static void TimeSpanToBytes(TimeSpan aTimeSpan, byte[] aBytes, int aIndex)
         {
-            byte[] seconds = new byte[4];
             // Fractional seconds are truncated toward zero, and spans longer than int.MaxValue
             // seconds (about 68 years) cannot be represented.
-            seconds = BitConverter.GetBytes((int)aDt.TotalSeconds);
+            byte[] seconds = BitConverter.GetBytes((int)aTimeSpan.TotalSeconds);
 
             for (int i = 0; i < 4; i++)
             {

@@ -124,7 +124,7 @@ namespace Melvitia.Utils.ConvertUtils
             {
                 throw new ArgumentException(StrConst.FixExceptionBCDCharNotValid);
             }
-            return (byte)(10 * (oneByte >> 4) + (oneByte & 0x0F));
+            return (byte)(10 * high + low);
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace Melvitia.Utils.ConvertUtils
             // is the exponent's LSB. This step moves the device sign out of bit 15 and puts the
             // exponent LSB in its place.
             var bf = new BitArray(fl);
-            var lastBit = bf[15];
+            var signBit = bf[15];
             bf.Set(15, bf[0]);
             bf.CopyTo(fl, 0);
 
@@ -219,7 +219,7 @@ namespace Melvitia.Utils.ConvertUtils
             // bit.
             fl[0] = (byte)(fl[0] >> 1);
             fl[0] = (byte)(fl[0] & 0x7F);
-            if (lastBit)
+            if (signBit)
                 fl[0] = (byte)(fl[0] | 0x80);
 
             // Reverses the array into the little-endian order that BitConverter expects on x86.
@@ -232,9 +232,9 @@ namespace Melvitia.Utils.ConvertUtils
         public static FloatFromMsp MSPBytesToFloat(byte[] bytes, int index)
         {
             var floatFromMsp = new FloatFromMsp();
-            floatFromMsp.State = MSPBytesToFloat(bytes, index, out var f, out var ui);
-            floatFromMsp.Value = f;
-            floatFromMsp.StateDetails = ui;
+            floatFromMsp.State = MSPBytesToFloat(bytes, index, out var value, out var stateDetails);
+            floatFromMsp.Value = value;
+            floatFromMsp.StateDetails = stateDetails;
 
             return floatFromMsp;
         }
@@ -247,13 +247,10 @@ namespace Melvitia.Utils.ConvertUtils
         /// <param name="aIndex"></param>
         public static void FloatToMSPBytes(float aValue, byte[] aBytes, int aIndex)
         {
-            byte[] fl;
-            bool ss;
-
-            fl = BitConverter.GetBytes(aValue);
+            byte[] fl = BitConverter.GetBytes(aValue);
             // The array is now big-endian: fl[0] is the sign plus the high 7 exponent bits.
             Array.Reverse(fl);
-            ss = (fl[0] & 0x80) == 0x80;
+            bool signBit = (fl[0] & 0x80) == 0x80;
 
             // The bit steps below undo those in MSPBytesToFloat. The exponent is moved into a
             // whole byte, the sign goes to bit 15, and the exponent LSB goes to bit 0.
@@ -261,7 +258,7 @@ namespace Melvitia.Utils.ConvertUtils
 
             var bf = new BitArray(fl);
             bf.Set(0, bf[15]);
-            bf.Set(15, ss);
+            bf.Set(15, signBit);
 
             bf.CopyTo(fl, 0);
 
@@ -325,7 +322,7 @@ namespace Melvitia.Utils.ConvertUtils
         /// </summary>
         public static FloatStateEnum IsFloatCorrect(float value, out uint aStateDetails)
         {
-            return Numerics.BytesToFloat(BitConverter.GetBytes(value), 0, out var f, out aStateDetails);
+            return Numerics.BytesToFloat(BitConverter.GetBytes(value), 0, out _, out aStateDetails);
         }
 
         #region Bit manipulation
@@ -486,7 +483,7 @@ namespace Melvitia.Utils.ConvertUtils
                 int iB = 31;         // for bit manipulations position from last
 
                 // Sets 32 - host bits leading ones. For 8 this is 24 bits, giving 255.255.255.0.
-                for (int iNetMaskByte = 32 - aNetMaskByte; i < iNetMaskByte && iB >= 0; i++, iB--)
+                for (int iNetworkBits = 32 - aNetMaskByte; i < iNetworkBits && iB >= 0; i++, iB--)
                 {
                     SetBit(ref aBytes[i / 8], (iB % 8), true); // bits are set from the left
                 }
@@ -542,9 +539,9 @@ namespace Melvitia.Utils.ConvertUtils
         /// <returns>Is it or not?</returns>
         public static bool IsLocalhostAddress(string aAddress)
         {
-            var sFirstIPByte = aAddress.Split(StrConst.FixIPAddressSeparator[0]);
+            var sIpMembers = aAddress.Split(StrConst.FixIPAddressSeparator[0]);
             // Only the first octet is compared as text, so "0127.0.0.1" does not match.
-            return (sFirstIPByte[0] == StrConst.FixIPAddressLocalHostByte);
+            return (sIpMembers[0] == StrConst.FixIPAddressLocalHostByte);
         }
 
         /// <summary>
@@ -554,9 +551,9 @@ namespace Melvitia.Utils.ConvertUtils
         /// <returns></returns>
         public static bool IsAddressInPermittedClass(string aAddress)
         {
-            var sFirstIPByte = aAddress.Split(StrConst.FixIPAddressSeparator[0]);
+            var sIpMembers = aAddress.Split(StrConst.FixIPAddressSeparator[0]);
             // This is true only for a first octet of 254 or 255.
-            return (int.Parse(sFirstIPByte[0]) > 253);
+            return (int.Parse(sIpMembers[0]) > 253);
         }
         #endregion
 
@@ -564,19 +561,19 @@ namespace Melvitia.Utils.ConvertUtils
         {
             // 0 gives "0", and 3 gives "0.000". This is a format string with the given number of
             // decimals.
-            var sCounter = StrConst.FixZero;
+            var sFormat = StrConst.FixZero;
             if (decimals > 0)
             {
-                sCounter += StrConst.FixDot;
+                sFormat += StrConst.FixDot;
                 byte i = 0;
                 do
                 {
                     i++;
-                    sCounter += StrConst.FixZero;
+                    sFormat += StrConst.FixZero;
                 } while (i != decimals);
             }
 
-            return sCounter;
+            return sFormat;
         }
     }
 }
