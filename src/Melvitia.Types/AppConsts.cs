@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Diagnostics;
 using System.IO;
+using Melvitia.Types.Constants;
 
 namespace Melvitia.Types
 {
@@ -57,13 +58,13 @@ namespace Melvitia.Types
             {
                 // Only this company name selects the other display name. The comparison is
                 // case-insensitive through ToLower, and Company must not be null here.
-                if (Company.ToLower() == "dalrozo")
+                if (Company.ToLower() == StrConst.FixCompanyDalrozo)
                 {
-                    return "ATMPlus";
+                    return StrConst.FixDalrozoMSPlus;
                 }
                 else
                 {
-                    return "MS+";
+                    return StrConst.FixOtherMSPlus;
                 }
             }
         }
@@ -86,8 +87,8 @@ namespace Melvitia.Types
             IsMelvitia = true;
             companyFolderPart = "OrbitekLoggers";
             Company = "Orbitek";
-            CompanyLong = "Meldavia s.r.o.";
-            CustId = 0;
+            CompanyLong = StrConst.FixCompanyLongMelvitia;
+            CustId = MultiloggerConsts.CUST_ID_MELVITIA;
         }
 
         /// <summary>
@@ -97,33 +98,33 @@ namespace Melvitia.Types
         /// </summary>
         private void SetAppFolders()
         {
-            DefaultDataFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), companyFolderPart, AppName);
+            DefaultDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), companyFolderPart, AppName);
             try
             {
-                if (!System.IO.Directory.Exists(DefaultDataFolder))
+                if (!Directory.Exists(DefaultDataFolder))
                 {
-                    System.IO.Directory.CreateDirectory(DefaultDataFolder);
+                    Directory.CreateDirectory(DefaultDataFolder);
                 }
             }
             catch (Exception ex)
             {
                 // Wraps any failure in an IOException that names the path, keeping the original
                 // exception as the inner one.
-                throw new IOException(String.Format("Creating default data folder (\"{0}\") failed: {1}", DefaultDataFolder, ex.Message), ex);
+                throw new IOException(String.Format(StrConst.FmtExceptionCreatingDefFolder, DefaultDataFolder, ex.Message), ex);
             }
 
             // app data    
-            AppDataFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.CommonApplicationData), companyFolderPart, AppName);
+            AppDataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), companyFolderPart, AppName);
             try
             {
-                if (!System.IO.Directory.Exists(AppDataFolder))
+                if (!Directory.Exists(AppDataFolder))
                 {
-                    System.IO.Directory.CreateDirectory(AppDataFolder);
+                    Directory.CreateDirectory(AppDataFolder);
                 }
             }
             catch (Exception ex)
             {
-                throw new IOException(String.Format("Creating application data folder folder (\"{0}\") failed: {1}", AppDataFolder, ex.Message), ex);
+                throw new IOException(String.Format(StrConst.FmtExceptionCreatingAppFolder, AppDataFolder, ex.Message), ex);
             }
         }
 
@@ -146,34 +147,34 @@ namespace Melvitia.Types
                 // Keeps everything up to and including the last dot, then appends "ini". For
                 // example, C:\App\Tool.exe becomes C:\App\Tool.ini. If the path has no dot, max is
                 // -1 and toLoad is just "ini".
-                int max = path.LastIndexOf(".");
+                int max = path.LastIndexOf(StrConst.FixPathDot);
                 for (int i = 0; i <= max; i++)
                     {
                         toLoad += path[i];
                     }
-                    toLoad += "ini";
+                    toLoad += StrConst.FixPathExtINI;
                     if (File.Exists(toLoad))
                     {
-                        using (StreamReader proreader = new StreamReader(toLoad))
+                        using (StreamReader iniReader = new StreamReader(toLoad))
                         {
                             string line;
-                            string CompanyString = "company";
-                            string CompanyLongString = "companylong";
-                            String appNameString = "appname";
-                            String appNameLongString = "appnamelong";
-                            String custIdString = "custid";
-                            while ((line = proreader.ReadLine()) != null)
+                            string CompanyString = StrConst.FixCompany;
+                            string CompanyLongString = StrConst.FixCompanyLong;
+                            String appNameString = StrConst.FixAppName;
+                            String appNameLongString = StrConst.FixAppNameLong;
+                            String custIdString = StrConst.FixCustomID;
+                            while ((line = iniReader.ReadLine()) != null)
                             {
                                 // Lines before a line containing "[label]" are ignored. After it,
                                 // every remaining line in the file is read as a key, with no end
                                 // at the next section.
-                                if (line.Contains("[label]"))
+                                if (line.Contains(StrConst.FixINIFileKeyLabel))
                                 {
                                     bool companyLongReaded = false;
                                     bool appNameLongReaded = false;
-                                    while ((line = proreader.ReadLine()) != null)
+                                    while ((line = iniReader.ReadLine()) != null)
                                     {
-                                        String[] splits = { "=" };
+                                        String[] splits = { StrConst.FixINIFileSplitEqual };
                                         // Keys are matched by substring anywhere in the line, not
                                         // as a prefix. "companylong" also contains "company",
                                         // which is why the long key is excluded here.

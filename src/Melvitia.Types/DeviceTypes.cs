@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using Melvitia.Types.Constants;
 
 namespace Melvitia.Types
 {
@@ -363,9 +364,8 @@ namespace Melvitia.Types
                 XmlReader reader = textReader;
                 bool read = reader.Read();
                 while (read) {
-                    XmlNodeType nType = reader.NodeType;
-                    if (nType == XmlNodeType.Element && reader.Name.Equals("Device") && reader.HasAttributes) {
-                        String kind =  reader["Kind"];
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name.Equals(StrConst.FixXMLReaderName) && reader.HasAttributes) {
+                        String kind =  reader[StrConst.FixXMLReaderKindIndex];
                         UInt16 id = UInt16.Parse(kind, System.Globalization.NumberStyles.HexNumber);
                         if (typeTable.ContainsKey(id)) {
                             // ReadElementContentAsString already leaves the reader on the node after

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Xml.Serialization;
+using Melvitia.Types.Constants;
 
 namespace Melvitia.Types
 {
@@ -22,7 +23,7 @@ namespace Melvitia.Types
         public String Binding { get { return this.ToString(); } }
         public override String ToString()
         {
-            return String.Format("{0}-{1}-{2}-{3}", Data[0], Data[1], Data[2], Data[3]);
+            return String.Format(StrConst.FmtFirmwareTypeString, Data[0], Data[1], Data[2], Data[3]);
         }
 
         /// <summary>
@@ -35,7 +36,7 @@ namespace Melvitia.Types
             String[] splits = aSource.Split('.', '-');
             if (splits.Count() != 4)
             {
-                throw new Exception("Invalid data.");
+                throw new Exception(StrConst.FixExceptionInvalidData);
             }
             for (int i = 0; i < 4; i++)
             {  

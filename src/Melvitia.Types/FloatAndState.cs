@@ -1,4 +1,5 @@
 using System;
+using Melvitia.Types.Constants;
 
 namespace Melvitia.Types
 {
@@ -23,19 +24,19 @@ namespace Melvitia.Types
         {
             if (floatInArray == null)
             {
-                throw new ArgumentNullException("floatInArray");
+                throw new ArgumentNullException(StrConst.FixExceptionFloatArray);
             }
             // Negative indexes are rejected here, with the parameter name carried in
             // ArgumentNullException.
             if (startIndex < 0)
             {
-                throw new ArgumentNullException("startIndex", "Argument must be positive.");
+                throw new ArgumentNullException(StrConst.FixExceptionFloatArrayStartIndex, StrConst.FixExceptionFloatArrayArgNotPositive);
             }
             // At least four bytes must be available from startIndex. For example, with length 6,
             // startIndex may be at most 2.
             if (floatInArray.Length < startIndex + 4)
             {
-                throw new ArgumentOutOfRangeException("startIndex");
+                throw new ArgumentOutOfRangeException(StrConst.FixExceptionFloatArrayStartIndex);
             }
 
             float value; uint detailState;
@@ -44,7 +45,7 @@ namespace Melvitia.Types
             {
                 // In these states the detail code is stored in Value, so code reading Value must
                 // check State first.
-                this.Value = (float)detailState;
+                this.Value = detailState;
             }
             else
             {
@@ -63,7 +64,7 @@ namespace Melvitia.Types
             else if (this.State == FloatStateEnum.error || this.State == FloatStateEnum.mark)
             {
                 // The detail code is printed without decimals, after the state name.
-                return String.Format("{0} {1}", this.State, this.Value.ToString("0"));
+                return String.Format(StrConst.FmtFloatAndStateString, this.State, this.Value.ToString(StrConst.FixFloadAndStateStringZero));
             }
 
             return this.Value.ToString();

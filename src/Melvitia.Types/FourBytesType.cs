@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Melvitia.Types.Constants;
 
 namespace Melvitia.Types
 {
@@ -23,7 +24,7 @@ namespace Melvitia.Types
                 // the message here.
                 if (value.Length != 4)
                 {
-                    throw new Exception("Invalid data length.");
+                    throw new Exception(StrConst.FixExceptionDataLength);
                 }
                 else
                 {
@@ -34,8 +35,7 @@ namespace Melvitia.Types
 
         public FourBytesType()
         {
-            byte[] data = new byte[4];
-            this.Data = data;
+            this.Data = new byte[4];
         }
 
         /// <summary>
@@ -46,11 +46,11 @@ namespace Melvitia.Types
         {
             if (values == null)
             {
-                throw new ArgumentNullException("FourBytesType data can't be null.");
+                throw new ArgumentNullException(StrConst.FixExceptionFourBytesTypeNull);
             }
             if (values.Count() < 4)
             {
-                throw new ArgumentOutOfRangeException("Invalid FourBytesType data length.");
+                throw new ArgumentOutOfRangeException(StrConst.FixExceptionFourBytesDataLength);
             }
             byte[] data = new byte[4];
             data[0] = values[0];
@@ -74,7 +74,7 @@ namespace Melvitia.Types
                 // The loop condition is checked before each compare, so the result is the
                 // comparison of the last index visited. Stopping at the first false keeps that
                 // false.
-                for (int i = 0; i < a.Data.Length && equals != false; equals = a.Data[i] == b.Data[i], i++) ;
+                for (int i = 0; i < a.Data.Length && equals; equals = a.Data[i] == b.Data[i], i++) ;
                 return equals;
             }
             return false;
@@ -90,10 +90,10 @@ namespace Melvitia.Types
 
             if (a.Data.Length == b.Data.Length)
             {
-                bool notEquals = true;
+                bool equals = true;
                 // This mirrors operator ==, and the result is inverted on return.
-                for (int i = 0; i < a.Data.Length && notEquals != false; notEquals = a.Data[i] == b.Data[i], i++) ;
-                return !notEquals;
+                for (int i = 0; i < a.Data.Length && equals; equals = a.Data[i] == b.Data[i], i++) ;
+                return !equals;
             }
             return true;
         }

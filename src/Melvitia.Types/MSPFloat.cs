@@ -1,4 +1,5 @@
 using System;
+using Melvitia.Types.Constants;
 
 namespace Melvitia.Types
 {
@@ -17,11 +18,11 @@ namespace Melvitia.Types
         {
             if (mspFloatInArray == null)
             {
-                throw new ArgumentNullException("mspFloatInArray");
+                throw new ArgumentNullException(StrConst.FixExceptionMSPFloatArray);
             }
             if (mspFloatInArray.Length != 4)
             {
-                throw new ArgumentOutOfRangeException("mspFloatInArray", "Argument mspFloatInArray must be 4 length");
+                throw new ArgumentOutOfRangeException(StrConst.FixExceptionMSPFloatArray, StrConst.FixExceptionMSPFloatArrayLength);
             }
 
             float value;
