@@ -46,12 +46,12 @@ namespace Melvitia.XPortInterface
         private void SearchFindDeviceOverNIC(IPAddress addressInteraface)
         {
             EndPoint remoteClient = new IPEndPoint(IPAddress.Any, 0);
-            IPEndPoint localHost = new IPEndPoint(addressInteraface, PORT_FIND_DEVICE);
+            IPEndPoint localEndPoint = new IPEndPoint(addressInteraface, PORT_FIND_DEVICE);
 
             UdpClient udpClient;
             try
             {
-                udpClient = new UdpClient(localHost);
+                udpClient = new UdpClient(localEndPoint);
                 udpClient.EnableBroadcast = true;
             }
             catch
@@ -60,10 +60,10 @@ namespace Melvitia.XPortInterface
             } //MPT location not aviable
 
         //#command for find devices 
-            byte[] attachedDataFlags = new byte[] { 0x00, 0x00, 0x00, 0xf6 };
+            byte[] command = new byte[] { 0x00, 0x00, 0x00, 0xf6 };
             try
             {
-                udpClient.Send(attachedDataFlags, attachedDataFlags.Length, 
+                udpClient.Send(command, command.Length, 
                                                 IPAddress.Broadcast.ToString(), PORT_FIND_DEVICE); 
             }
             catch
@@ -137,15 +137,15 @@ namespace Melvitia.XPortInterface
 
         private void AddDevice(XPortInterfaceDataTypes.FindDeviceItem di)
         {
-            bool tackenDevice = false; //tacked or tack
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(lockerDeviceList, ref tackenDevice);
+                Monitor.Enter(lockerDeviceList, ref lockTaken);
                 findDeviceList.Add(di);
             }
             finally
             {
-                if (tackenDevice)
+                if (lockTaken)
                 {
                     Monitor.Exit(lockerDeviceList);
                 }
@@ -178,22 +178,21 @@ namespace Melvitia.XPortInterface
                 }
                 resetEvents.Clear();
                 FindDeviceWorking = true;
-                bool tackenDevice = false; //tacked or not tacked
+                bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(lockerDeviceList, ref tackenDevice);
+                    Monitor.Enter(lockerDeviceList, ref lockTaken);
                     findDeviceList.Clear();
                 }
                 finally
                 {
-                    if (tackenDevice)
+                    if (lockTaken)
                     {
                         Monitor.Exit(lockerDeviceList);
                     }
                 }
 
-                List<IPAddress> interfaceList = new List<IPAddress>();
-                interfaceList = XPortInterface.GetIPv4NetworkInterfaces();
+                List<IPAddress> interfaceList = XPortInterface.GetIPv4NetworkInterfaces();
                 foreach (IPAddress ip in interfaceList)
                 {
                     SearchFindDeviceOverNIC(ip);
@@ -212,8 +211,8 @@ namespace Melvitia.XPortInterface
         }
 
         /// <summary>
-        /// Compares the lower three firmware bytes as one number per family. For example, 263424 is
-        /// 0x040500, so family 0x01 below 4.5.0 counts as old.
+        /// Compares the lower three firmware bytes as one number per family. For example, family
+        /// 0x01 below 0x040500 (4.5.0) counts as old.
         /// </summary>
         private bool IsHistoryDevice(Types.FirmwareType aFw)
         {
@@ -222,11 +221,11 @@ namespace Melvitia.XPortInterface
             switch (aFw.Data[0])
             {
                 case 0x01:
-                    return fw < 263424;
+                    return fw < 0x040500;
                 case 0x02:
-                    return fw < 328192;
+                    return fw < 0x050200;
                 case 0x04:
-                    return fw < 262656;
+                    return fw < 0x040200;
                 default:
                     return false;
             }
@@ -278,9 +277,9 @@ namespace Melvitia.XPortInterface
                     size++;
                 }
 
-                byte[] arrTest = new byte[size];
-                Array.Copy(aData, descrOffset, arrTest, 0, size);
-                aItem.Description = System.Text.Encoding.ASCII.GetString(arrTest);
+                byte[] descrBytes = new byte[size];
+                Array.Copy(aData, descrOffset, descrBytes, 0, size);
+                aItem.Description = System.Text.Encoding.ASCII.GetString(descrBytes);
             }
         }
         private void GetDataFromDevices(XPortInterfaceDataTypes.FindDeviceItem aDItem)
@@ -288,11 +287,9 @@ namespace Melvitia.XPortInterface
             // The 0xE4 query returns the type, firmware and port. Older firmware answers with its
             // description only to a second 0xE6 query, which replaces the buffer contents and the
             // length.
-            byte[] command = new byte[] { 0, 0, 0, 228 };
+            byte[] command = new byte[] { 0, 0, 0, 0xe4 };
             byte[] buf = new byte[1024];
-            int datalen = 0;
-
-            datalen = ReadDataFrom(ref buf, command,
+            int datalen = ReadDataFrom(ref buf, command,
                 aDItem.Adapter.ToString(), aDItem.IPAddress.ToString());
             //get type and firmware
             ParseFirmwareAndType(aDItem, ref buf, DATA_IDX_FIRMWARE_VERSION,
@@ -307,7 +304,7 @@ namespace Melvitia.XPortInterface
                     aDItem.Adapter.ToString(), aDItem.IPAddress.ToString());
             }
             //ms have a serial number
-            if (aDItem.TypeId == 0x8000)
+            if (aDItem.TypeId == Types.DeviceTypes.MULTILOGGER_ID)
             {
                 aDItem.EthernetEnabled = buf[DATA_IDX_MS_ETH_ENABLED] == 1;
                 ParseSerialNumber(aDItem, ref buf, DATA_IDX_ML_SN);
@@ -324,10 +321,10 @@ namespace Melvitia.XPortInterface
         private int ReadDataFrom(ref byte[] aBuf, byte[] aCommand, string aAdapter, 
             string aAddress)
         {
-            EndPoint remoteClient = new IPEndPoint(IPAddress.Parse(aAdapter), 0);
+            IPEndPoint localEndPoint = new IPEndPoint(IPAddress.Parse(aAdapter), 0);
             EndPoint deviceClient = new IPEndPoint(IPAddress.Parse(aAddress), PORT_FIND_DEVICE);
             int datalen = 0;
-            using (UdpClient udpClient = new UdpClient((IPEndPoint)remoteClient))
+            using (UdpClient udpClient = new UdpClient(localEndPoint))
             {
                 try
                 {

@@ -85,7 +85,7 @@ namespace Melvitia.XPortInterface
                     case 0x06:
                     case 0x07:
                     case 0x08:
-                        devTypeFW += (UInt16)(aData[offsetType]);
+                        devTypeFW += aData[offsetType];
                         break;
                 }
                 Melvitia.Types.DeviceTypes devTypes = new Melvitia.Types.DeviceTypes();
@@ -93,7 +93,7 @@ namespace Melvitia.XPortInterface
                 // place of the built-in type table. The file is read again on every parse.
                 string xmlFile = Path.GetDirectoryName(
                     System.Reflection.Assembly.GetEntryAssembly().Location) + "\\myapp.xml";
-                if (System.IO.File.Exists(xmlFile))
+                if (File.Exists(xmlFile))
                 {
                     devTypes.LoadAlternative(xmlFile);
                 }

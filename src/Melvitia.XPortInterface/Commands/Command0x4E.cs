@@ -29,8 +29,7 @@ namespace Melvitia.XPortInterface.Commands
         {
             bool devFound = false;
             deviceItem = null;
-            List<IPAddress> interfaceList = new List<IPAddress>();
-            interfaceList = XPortInterface.GetIPv4NetworkInterfaces();
+            List<IPAddress> interfaceList = XPortInterface.GetIPv4NetworkInterfaces();
             for (int idx = 0; !devFound && interfaceList.Count > idx; idx++)
             {
                 #region search over all network interfaces
@@ -50,14 +49,14 @@ namespace Melvitia.XPortInterface.Commands
             deviceItem = null;
             bool devFound = false;
             EndPoint remoteClient = new IPEndPoint(IPAddress.Any, 0);
-            IPEndPoint localHost = new IPEndPoint(addressInteraface, PORT_FIND_DEVICE);
+            IPEndPoint localEndPoint = new IPEndPoint(addressInteraface, PORT_FIND_DEVICE);
 
             byte[] snBcd = new byte[4];
             Utils.ConvertUtils.Numerics.IntToBcd(serialNumber, snBcd, 0, 4);
             UdpClient udpClient;
             try
             {
-                udpClient = new UdpClient(localHost);
+                udpClient = new UdpClient(localEndPoint);
                 udpClient.EnableBroadcast = true;
             }
             catch
@@ -68,10 +67,10 @@ namespace Melvitia.XPortInterface.Commands
         //#command
             // The serial number follows the 0x4E command byte, most significant pair first, in the
             // order that the replies carry it.
-            byte[] attachedDataFlags = new byte[] { 0x00, 0x00, 0x00, 0x4E, snBcd[0], snBcd[1], snBcd[2], snBcd[3] };
+            byte[] command = new byte[] { 0x00, 0x00, 0x00, 0x4E, snBcd[0], snBcd[1], snBcd[2], snBcd[3] };
             try
             {
-                udpClient.Send(attachedDataFlags, attachedDataFlags.Length, 
+                udpClient.Send(command, command.Length, 
                     IPAddress.Broadcast.ToString(), PORT_FIND_DEVICE); 
             }
             catch
@@ -113,9 +112,9 @@ namespace Melvitia.XPortInterface.Commands
                         DATA_IDX_FW, DATA_IDX_TYPE);
                     deviceItem.Port = BitConverter.ToUInt16(receivedData, DATA_IDX_PORT); 
                     deviceItem.State = receivedData[DATA_IDX_STATE];
-                    byte[] deviceIP = new byte[4];
-                    Array.Copy(receivedData, DATA_IDX_IPOTHERS, deviceIP, 0, 4);
-                    deviceItem.IPAddressOtherClient = new IPAddress(deviceIP);
+                    byte[] otherClientIP = new byte[4];
+                    Array.Copy(receivedData, DATA_IDX_IPOTHERS, otherClientIP, 0, 4);
+                    deviceItem.IPAddressOtherClient = new IPAddress(otherClientIP);
                     devFound = true;
                     // Setting this to zero ends the loop after the first match.
                     receive = 0;
