@@ -453,16 +453,16 @@ namespace Melvitia.Exceptions
 				sb.AppendLine("DevCommException.DeviceErrorResponseCode").AppendTextWithIndent(DeviceErrorResponseCodeToMsg(dfault.DeviceErrorResponseCode,dfault.DeviceErrorResponseCodeDevType), INDENT_VALUES);
 				if (dfault.RelatedExceptions != null)
 				{
-					int relExcLevel = 1;
+					int relExcPosition = 1;
 					foreach (DevCommExcDetail e in dfault.RelatedExceptions)
 					{
 						// Related exceptions are numbered from 1 in their own counter and are
 						// rendered one indent level deeper than their parent; the indent added here
 						// nests, so the block is built at the same indentLevel and its inner chain
 						// starts again at level 1.
-						sb.AppendTextWithIndent(GetDebugTitle(String.Format("DevCommExc Related exception position ({0})", relExcLevel)), indentLevel * 4 + 4);
-						sb.AppendTextWithIndent(GetCommServiceFaultDetailAllDebug(e, 1, indentLevel), indentLevel * 4 + 4);
-						relExcLevel++;
+						sb.AppendTextWithIndent(GetDebugTitle(String.Format("DevCommExc Related exception position ({0})", relExcPosition)), indentLevel * 4 + INDENT_RELATED_EXCS);
+						sb.AppendTextWithIndent(GetCommServiceFaultDetailAllDebug(e, 1, indentLevel), indentLevel * 4 + INDENT_RELATED_EXCS);
+						relExcPosition++;
 					}
 				}
 			}
@@ -533,12 +533,12 @@ namespace Melvitia.Exceptions
 				sb.AppendLine("DevCommException.DeviceErrorResponseCode").AppendTextWithIndent(DeviceErrorResponseCodeToMsg(dexc.DeviceErrorResponseCode,dexc.DeviceErrorResponseCodeDevType), INDENT_VALUES);
 				if (dexc.RelatedExceptionsCount()>0)
 				{
-					int relExcLevel = 1;
+					int relExcPosition = 1;
 					for (int i = 0; i < dexc.RelatedExceptionsCount(); i++)
 					{
-						sb.AppendTextWithIndent(GetDebugTitle(String.Format("DevCommExc Related exception position ({0})", relExcLevel)), indentLevel * 4 + 4);
-						sb.AppendTextWithIndent(GetExcAllDebug(dexc.GetRelatedException(i), 1, indentLevel), indentLevel * 4 + 4);
-						relExcLevel++;
+						sb.AppendTextWithIndent(GetDebugTitle(String.Format("DevCommExc Related exception position ({0})", relExcPosition)), indentLevel * 4 + INDENT_RELATED_EXCS);
+						sb.AppendTextWithIndent(GetExcAllDebug(dexc.GetRelatedException(i), 1, indentLevel), indentLevel * 4 + INDENT_RELATED_EXCS);
+						relExcPosition++;
 					}
 				}
 			}
