@@ -64,7 +64,7 @@ namespace Melvitia.ObtaZa
       switch (value.State)
       {
         case FloatStateEnum.value:
-          return (double)value.Value;
+          return value.Value;
 
         case FloatStateEnum.error:
           // An error is stored shifted below -1e9, so its error code can be recovered: error 5 is
@@ -92,27 +92,27 @@ namespace Melvitia.ObtaZa
 
       this.connPars = connPars;
 
-      SqlConnectionStringBuilder s = new SqlConnectionStringBuilder();
+      SqlConnectionStringBuilder builder = new SqlConnectionStringBuilder();
 
       // With no server type, both strings are left without a data source, so any later connection
       // attempt fails.
       if (connPars.ServerType == ServerTypeEnum.none)
       {
-        s.Clear();
-        s.DataSource = String.Empty;
-        connStrWithoutDatabase = s.ConnectionString;
-        connStr = s.ConnectionString;
+        builder.Clear();
+        builder.DataSource = String.Empty;
+        connStrWithoutDatabase = builder.ConnectionString;
+        connStr = builder.ConnectionString;
         return;
       }
 
-      s.DataSource = connPars.Server;
-      s.IntegratedSecurity = connPars.OSAuth;
-      s.UserID = connPars.User;
-      s.Password = connPars.Password;
+      builder.DataSource = connPars.Server;
+      builder.IntegratedSecurity = connPars.OSAuth;
+      builder.UserID = connPars.User;
+      builder.Password = connPars.Password;
       // Captured before InitialCatalog is set, so this string has no database in it.
-      connStrWithoutDatabase = s.ConnectionString;
-      s.InitialCatalog = connPars.Database;
-      connStr = s.ConnectionString;
+      connStrWithoutDatabase = builder.ConnectionString;
+      builder.InitialCatalog = connPars.Database;
+      connStr = builder.ConnectionString;
     }
 
     public CheckConnectionToSqlServerResultEnum CheckConnectionToSqlServer()
@@ -207,9 +207,9 @@ namespace Melvitia.ObtaZa
           "            ( (IS_MEMBER('dldb_reader') = 1) AND (IS_MEMBER('db_denydatareader') = 0) AND" + Environment.NewLine +
           "              (IS_MEMBER('dldb_writer') = 1) AND (IS_MEMBER('db_denydatawriter') = 0) )" + Environment.NewLine +
           "    THEN 1 ELSE 0 END AS is_writer" + Environment.NewLine;
-        _2Ints ints = dbC.Database.SqlQuery<_2Ints>(sql).First();
-        if ((ints.is_reader == 1) && (ints.is_writer == 1)) return CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible;
-        if (ints.is_reader == 1) return CheckConnectionToDatabaseResultEnum.DbIsReadAccesible;
+        DbAccessRow access = dbC.Database.SqlQuery<DbAccessRow>(sql).First();
+        if ((access.is_reader == 1) && (access.is_writer == 1)) return CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible;
+        if (access.is_reader == 1) return CheckConnectionToDatabaseResultEnum.DbIsReadAccesible;
         return CheckConnectionToDatabaseResultEnum.DbIsAccesibleButInsufficientRights;
       }
     }
@@ -242,16 +242,16 @@ namespace Melvitia.ObtaZa
 
         // Any exception from the procedure or the version query below is reported as a corrupted
         // schema, not passed on.
-        bool ok;
+        bool allObjectsExist;
         bool definitionOk;
         VersionCheckResultEnum versionCheck;
         try
         {
-          dbC.procVerifyAllObjects(DB_API_VER_MAJOR, DB_API_VER_MINOR, out ok, out definitionOk, out versionCheck);
+          dbC.procVerifyAllObjects(DB_API_VER_MAJOR, DB_API_VER_MINOR, out allObjectsExist, out definitionOk, out versionCheck);
 
           if (versionCheck == VersionCheckResultEnum.AppVerOlderThenDbVer) return CheckObtaZaResultEnum.AppVerOlderThenDBVer;
           if (versionCheck == VersionCheckResultEnum.AppVerNewerThenDbVer) return CheckObtaZaResultEnum.AppVerNewerThenDBVer;
-          if (!ok || !definitionOk) return CheckObtaZaResultEnum.CorruptedObtaZa;
+          if (!allObjectsExist || !definitionOk) return CheckObtaZaResultEnum.CorruptedObtaZa;
 
           // The row with the highest version_order is taken as the current database version.
           sql = "SELECT major, minor FROM keyVersion where version_order = (select MAX(version_order) FROM keyVersion)";
@@ -292,11 +292,11 @@ namespace Melvitia.ObtaZa
     public CheckServiceabilityResult CheckServiceability()
     {
       if (this.CheckConnectionToSqlServer() != CheckConnectionToSqlServerResultEnum.Ok) return CheckServiceabilityResult.unavailable;
-      CheckConnectionToDatabaseResultEnum dbCanWrite = this.CheckConnectionToDatabase();
-      if ((dbCanWrite != CheckConnectionToDatabaseResultEnum.DbIsReadAccesible) &&
-         (dbCanWrite != CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible)) return CheckServiceabilityResult.unavailable;
+      CheckConnectionToDatabaseResultEnum dbAccess = this.CheckConnectionToDatabase();
+      if ((dbAccess != CheckConnectionToDatabaseResultEnum.DbIsReadAccesible) &&
+         (dbAccess != CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible)) return CheckServiceabilityResult.unavailable;
       if (this.CheckObtaZa() != CheckObtaZaResultEnum.IsObtaZaWithSameAppVerDbVer) return CheckServiceabilityResult.unavailable;
-      if (dbCanWrite == CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible) return CheckServiceabilityResult.availableForReadWrite;
+      if (dbAccess == CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible) return CheckServiceabilityResult.availableForReadWrite;
       return CheckServiceabilityResult.availableForReadOnly;
     }
 
@@ -461,7 +461,7 @@ namespace Melvitia.ObtaZa
     }
 
     // Necessary class for CheckConnectionToDatabase method
-    class _2Ints
+    class DbAccessRow
     {
       public int is_reader { get; set; }
       public int is_writer { get; set; }

@@ -458,7 +458,7 @@ namespace Melvitia.ObtaZa
                         // The shape of the result is checked before anything is read: exactly two
                         // columns and at least one row. Only the first row is read.
                         if (reader.FieldCount != 2) throw new Exception(string.Format("{0}: {1}", plainProcName, "unexpected result set fields count"));
-                        if (reader.HasRows == false) throw new Exception(string.Format("{0}: {1}", plainProcName, "unexpected result set row count"));
+                        if (!reader.HasRows) throw new Exception(string.Format("{0}: {1}", plainProcName, "unexpected result set row count"));
 
                         reader.Read();
                         inserted = reader.GetInt32(0);
@@ -508,7 +508,7 @@ namespace Melvitia.ObtaZa
                     {
                         // An empty keyVersion table gives no rows and ends here with an error, not
                         // with a default version.
-                        if (reader.HasRows == false) throw new Exception("unexpected result set row count");
+                        if (!reader.HasRows) throw new Exception("unexpected result set row count");
                         if (reader.FieldCount != 2) throw new Exception("unexpected result set fields count");
 
                         reader.Read();
