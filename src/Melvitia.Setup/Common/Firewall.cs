@@ -108,12 +108,12 @@ namespace Melvitia.Setup.Common
         public static void AddRule(string name, ProtocolEnum protocol, int port)
         {
             // Create P/Invoke object for firewall rule instance.
-            INetFwPolicy2 fwPolicy2 = (INetFwPolicy2)Activator.CreateInstance(System.Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+            INetFwPolicy2 fwPolicy2 = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
 
             // Work with rules.
             INetFwRules rules = fwPolicy2.Rules;
 
-            INetFwRule firewallRule = (INetFwRule)Activator.CreateInstance(System.Type.GetTypeFromProgID("HNetCfg.FWRule"));
+            INetFwRule firewallRule = (INetFwRule)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FWRule"));
 
             firewallRule.Name        = name;
             firewallRule.Protocol    = (int)NET_FW_IP_PROTOCOL_.NET_FW_IP_PROTOCOL_TCP;
@@ -141,7 +141,7 @@ namespace Melvitia.Setup.Common
          */
         public static void RemoveRule(string name)
         {
-            INetFwPolicy2 fwPolicy2 = (INetFwPolicy2)Activator.CreateInstance(System.Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+            INetFwPolicy2 fwPolicy2 = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
 
             INetFwRules rules = fwPolicy2.Rules;
 
@@ -160,7 +160,7 @@ namespace Melvitia.Setup.Common
          */
         public static bool IsRuleSet(string name, ProtocolEnum protocol, int port)
         {
-            INetFwPolicy2 fwPolicy2 = (INetFwPolicy2)Activator.CreateInstance(System.Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
+            INetFwPolicy2 fwPolicy2 = (INetFwPolicy2)Activator.CreateInstance(Type.GetTypeFromProgID("HNetCfg.FwPolicy2"));
 
             INetFwRules rules = fwPolicy2.Rules;
 
@@ -218,7 +218,7 @@ namespace Melvitia.Setup.Common
             }
 
             // Check condition - Rule is enabled.
-            if (rule.Enabled != true)
+            if (!rule.Enabled)
             {
                return false;
             }

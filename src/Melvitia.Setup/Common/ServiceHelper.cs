@@ -72,8 +72,7 @@ namespace Melvitia.Setup.Common
                     if (svc.Status != checkCond)
                     {
                         // Failure.
-                        string failDesc = string.Format("Failed to {0} {1}.", condStr, svcFriendlyName);
-                        throw new Exception(failDesc);
+                        throw new Exception(string.Format("Failed to {0} {1}.", condStr, svcFriendlyName));
                     }
                 }
             }

@@ -320,7 +320,7 @@ namespace Melvitia.Setup.VM
             
             // The loop runs while the current page is not the last, so the finish page never gets
             // RunAuto, and stops after the first failure.
-            while (pageInfos.IndexOf(PageInfos.First(x => x.VMType == CurrentPageVM.GetType())) < pageInfos.Count - 1 && succeed != false)
+            while (pageInfos.IndexOf(PageInfos.First(x => x.VMType == CurrentPageVM.GetType())) < pageInfos.Count - 1 && succeed)
             {
                 string title = CurrentPageVM.PageTitle;
                 AutoStepInfo = string.Format(LocalStr.FMT_StepX1InProgress, title);

@@ -285,16 +285,16 @@ namespace Melvitia.Setup.VM.Pages
                 {
                     using (var subK = rk.CreateSubKey(subKey))
                     {
-                        subK.SetValue("DriverID", "MSSQL", RegistryValueKind.String);
+                        subK.SetValue(Consts.REGKEY_DRIVERID, Consts.REGVAL_DRIVERID_MSSQL, RegistryValueKind.String);
                         // The server is always the local loopback address plus the instance port,
                         // formatted as "host,port" in the form SQL Server clients accept.
-                        subK.SetValue("Server", string.Format("{0},{1}", "127.0.0.1", vm.mainWindowVM.Parameters.InstanceInfo.Port), RegistryValueKind.String);
-                        subK.SetValue("OSAuthent", "No", RegistryValueKind.String);
-                        subK.SetValue("User_Name", "writer", RegistryValueKind.String);
+                        subK.SetValue(Consts.REGKEY_SERVER, string.Format("{0},{1}", Consts.LOCALHOST, vm.mainWindowVM.Parameters.InstanceInfo.Port), RegistryValueKind.String);
+                        subK.SetValue(Consts.REGKEY_OSAUTH, Consts.REGVAL_OSAUTH_NO, RegistryValueKind.String);
+                        subK.SetValue(Consts.REGKEY_USER, Consts.WRITER, RegistryValueKind.String);
                         // The password is stored through the same helper that CheckWriterConnPars
                         // compares against, so both must keep using it.
-                        subK.SetValue("Password", CommonHelper.EncDecConnParsRegistryPwd(vm.mainWindowVM.Parameters.WriterPwd), RegistryValueKind.String);
-                        subK.SetValue("Database", Consts.DATABASE, RegistryValueKind.String);
+                        subK.SetValue(Consts.REGKEY_PWD, CommonHelper.EncDecConnParsRegistryPwd(vm.mainWindowVM.Parameters.WriterPwd), RegistryValueKind.String);
+                        subK.SetValue(Consts.REGKEY_DB, Consts.DATABASE, RegistryValueKind.String);
                     }
                 }
                 catch (Exception ex)
@@ -397,24 +397,24 @@ namespace Melvitia.Setup.VM.Pages
                     if (subK == null)
                         return false;
 
-                    if ((string)subK.GetValue("DriverID", "") != "MSSQL")
+                    if ((string)subK.GetValue(Consts.REGKEY_DRIVERID, "") != Consts.REGVAL_DRIVERID_MSSQL)
                         return false;
 
                     // This must match the format WriteConnPars uses exactly, including the
                     // loopback address and the comma separator.
-                    if ((string)subK.GetValue("Server", "") != string.Format("{0},{1}", "127.0.0.1", parameters.InstanceInfo.Port))
+                    if ((string)subK.GetValue(Consts.REGKEY_SERVER, "") != string.Format("{0},{1}", Consts.LOCALHOST, parameters.InstanceInfo.Port))
                         return false;
 
-                    if ((string)subK.GetValue("OSAuthent", "") != "No")
+                    if ((string)subK.GetValue(Consts.REGKEY_OSAUTH, "") != Consts.REGVAL_OSAUTH_NO)
                         return false;
 
-                    if ((string)subK.GetValue("User_Name", "") != "writer")
+                    if ((string)subK.GetValue(Consts.REGKEY_USER, "") != Consts.WRITER)
                         return false;
 
-                    if ((string)subK.GetValue("Password", "") != CommonHelper.EncDecConnParsRegistryPwd(parameters.WriterPwd))
+                    if ((string)subK.GetValue(Consts.REGKEY_PWD, "") != CommonHelper.EncDecConnParsRegistryPwd(parameters.WriterPwd))
                         return false;
 
-                    if ((string)subK.GetValue("Database", "") != Consts.DATABASE)
+                    if ((string)subK.GetValue(Consts.REGKEY_DB, "") != Consts.DATABASE)
                         return false;
                 }
 
@@ -541,7 +541,7 @@ namespace Melvitia.Setup.VM.Pages
 
                             // Check listening port
                             int port;
-                            if (!CheckHttpPort(rkSoap, @"software\PeldaZo\DldbSoapServer\HttpServer", "Port", Consts.SOAPSVC_POSSIBLE_PORTS, out port))
+                            if (!CheckHttpPort(rkSoap, @"software\PeldaZo\DldbSoapServer\HttpServer", Consts.REGKEY_PORT, Consts.SOAPSVC_POSSIBLE_PORTS, out port))
                                 return;
                             vm.SoapSrvPort = port;
 
@@ -551,11 +551,11 @@ namespace Melvitia.Setup.VM.Pages
                                 // These values must match exactly, as strings, what
                                 // ConfigureSoapSvcWorker writes. Changing one side without the
                                 // other makes the service look unprepared forever.
-                                if ((string)subK.GetValue("MaxStoreDbAttempts", "") != "5")
+                                if ((string)subK.GetValue(Consts.REGKEY_SOAPSVC_MAXSTOREDBATTEMPTS, "") != Consts.REGVAL_SOAPSVC_MAXSTOREDBATTEMPTS)
                                     return;
-                                if ((string)subK.GetValue("MaxWaitingMsgs", "") != "1000")
+                                if ((string)subK.GetValue(Consts.REGKEY_SOAPSVC_MAXWAITINGMSGS, "") != Consts.REGVAL_SOAPSVC_MAXWAITINGMSGS)
                                     return;
-                                if ((string)subK.GetValue("ThreadCnt", "") != "8")
+                                if ((string)subK.GetValue(Consts.REGKEY_SOAPSVC_THREADCNT, "") != Consts.REGVAL_SOAPSVC_THREADCNT)
                                     return;
                             }
                         }
@@ -569,7 +569,7 @@ namespace Melvitia.Setup.VM.Pages
                     string text;
                     // The service state is only queried once the registry settings pass, so a
                     // running service with wrong settings still shows as not configured.
-                    if (!CheckSvcRunning("dldbsoapsrv", out text))
+                    if (!CheckSvcRunning(Consts.SOAP_SVC_PROGNAME, out text))
                     {
                         vm.SoapSrvText = text;
                         return;
@@ -598,30 +598,30 @@ namespace Melvitia.Setup.VM.Pages
 
                             // Check diag http port
                             int port;
-                            if (!CheckHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\HttpServer", "Port", Consts.DATALINKSVC_DIAG_POSSIBLE_PORTS, out port))
+                            if (!CheckHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\HttpServer", Consts.REGKEY_PORT, Consts.DATALINKSVC_DIAG_POSSIBLE_PORTS, out port))
                                 return;
                             vm.DatalinkSvcDiagPort = port;
 
                             // Check devserver http port
-                            if (!CheckHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\DataLinkCommConf", "DeviceServerPort", Consts.DATALINKSVC_DEVSRV_POSSIBLE_PORTS, out port))
+                            if (!CheckHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\DataLinkCommConf", Consts.REGKEY_DATALINKSVC_DEVICESERVERPORT, Consts.DATALINKSVC_DEVSRV_POSSIBLE_PORTS, out port))
                                 return;
                             vm.DatalinkSvcDevSrvPort = port;
 
                             // Check other parameters
                             using (var subK = rkDatalink.CreateSubKey(@"software\PeldaZo\DataLinkSvc\DataLinkCommConf"))
                             {
-                                if ((string)subK.GetValue("ProgramServerMaxStartAttempts", "") != "3")
+                                if ((string)subK.GetValue(Consts.REGKEY_DATALINKSVC_PROGRAMSERVERMAXSTARTATTEMPTS, "") != Consts.REGVAL_DATALINKSVC_PROGRAMSERVERMAXSTARTATTEMPTS)
                                     return;
-                                if ((string)subK.GetValue("ProgramServerPortRangeFrom", "") != "50110")
+                                if ((string)subK.GetValue(Consts.REGKEY_DATALINKSVC_PROGRAMSERVERPORTRANGEFROM, "") != Consts.REGVAL_DATALINKSVC_PROGRAMSERVERPORTRANGEFROM)
                                     return;
-                                if ((string)subK.GetValue("ProgramServerPortRangeTo", "") != "50199")
+                                if ((string)subK.GetValue(Consts.REGKEY_DATALINKSVC_PROGRAMSERVERPORTRANGETO, "") != Consts.REGVAL_DATALINKSVC_PROGRAMSERVERPORTRANGETO)
                                     return;
-                                if ((string)subK.GetValue("ClientConnectionHealthCheckDelayInMs", "") != "1000")
+                                if ((string)subK.GetValue(Consts.REGKEY_DATALINKSVC_CLIENTCONNECTIONHEALTHCHECKDELAYINMS, "") != Consts.REGVAL_DATALINKSVC_CLIENTCONNECTIONHEALTHCHECKDELAYINMS)
                                     return;
                                 // The expected folder is rebuilt from the machine's common
                                 // documents folder, so it must be computed the same way as in
                                 // ConfigureDatalinkSvcWorker.
-                                if ((string)subK.GetValue("DataFilesRootDir", "") != Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), @"PeldaZo\Datalink\"))
+                                if ((string)subK.GetValue(Consts.REGKEY_DATALINKSVC_DATAFILESROOTDIR, "") != Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), @"PeldaZo\Datalink\"))
                                     return;
                             }
                         }
@@ -632,7 +632,7 @@ namespace Melvitia.Setup.VM.Pages
                     }
 
                     // If the Port and connection parameters are well in the registry we can check the service state
-                    if (!CheckSvcRunning("DataLinkSvc", out text))
+                    if (!CheckSvcRunning(Consts.DATALINK_SVC_PROGNAME, out text))
                     {
                         vm.DatalinkSvcText = text;
                         return;
@@ -662,7 +662,7 @@ namespace Melvitia.Setup.VM.Pages
 
                             // Check diag http port
                             int port;
-                            if (!CheckHttpPort(rkAlrmNtfr, @"software\PeldaZo\DldbAlarmNotifier\HttpServer", "Port", Consts.ALARMNTFRSVC_POSSIBLE_PORTS, out port))
+                            if (!CheckHttpPort(rkAlrmNtfr, @"software\PeldaZo\DldbAlarmNotifier\HttpServer", Consts.REGKEY_PORT, Consts.ALARMNTFRSVC_POSSIBLE_PORTS, out port))
                                 return;
                             vm.AlrmNtfrSvcDiagPort = port;
 
@@ -672,19 +672,19 @@ namespace Melvitia.Setup.VM.Pages
                             {
                                 // These must equal the values ConfigureAlarmNtfrSvcWorker writes
                                 // into SendersConfs.
-                                if ((string)subK.GetValue("SmsSenderPort", "") != "50001")
+                                if ((string)subK.GetValue(Consts.REGKEY_ALARMNTFRSVC_SMSSENDERPORT, "") != Consts.REGVAL_ALARMNTFRSVC_SMSSENDERPORT)
                                     return;
-                                if ((string)subK.GetValue("SmsLogEnabled", "") != "1")
+                                if ((string)subK.GetValue(Consts.REGKEY_ALARMNTFRSVC_SMSLOGENABLED, "") != Consts.REGVAL_ALARMNTFRSVC_SMSLOGENABLED)
                                     return;
                                 // An empty log folder is the expected value. GetValue's "" default
                                 // means a missing value also passes this one check.
-                                if ((string)subK.GetValue("SmsLogFolder", "") != "")
+                                if ((string)subK.GetValue(Consts.REGKEY_ALARMNTFRSVC_SMSLOGFOLDER, "") != Consts.REGVAL_ALARMNTFRSVC_SMSLOGFOLDER)
                                     return;
-                                if ((string)subK.GetValue("EmailSenderPort", "") != "50002")
+                                if ((string)subK.GetValue(Consts.REGKEY_ALARMNTFRSVC_EMAILSENDERPORT, "") != Consts.REGVAL_ALARMNTFRSVC_EMAILSENDERPORT)
                                     return;
-                                if ((string)subK.GetValue("EmailLogEnabled", "") != "1")
+                                if ((string)subK.GetValue(Consts.REGKEY_ALARMNTFRSVC_EMAILLOGENABLED, "") != Consts.REGVAL_ALARMNTFRSVC_EMAILLOGENABLED)
                                     return;
-                                if ((string)subK.GetValue("EmailLogFolder", "") != "")
+                                if ((string)subK.GetValue(Consts.REGKEY_ALARMNTFRSVC_EMAILLOGFOLDER, "") != Consts.REGVAL_ALARMNTFRSVC_EMAILLOGFOLDER)
                                     return;
                             }
                         }
@@ -695,7 +695,7 @@ namespace Melvitia.Setup.VM.Pages
                     }
 
                     // If the Port and connection parameters are well in the registry we can check the service state
-                    if (!CheckSvcRunning("DldbAlarmNotifierService", out text))
+                    if (!CheckSvcRunning(Consts.ALARM_NTFR_SVC_PROGNAME, out text))
                     {
                         vm.AlrmNtfrSvcText = text;
                         return;
@@ -733,12 +733,12 @@ namespace Melvitia.Setup.VM.Pages
         /// </summary>
         public class ConfigureSoapSvcWorker : ConfigureServicesBaseWorker
         {
-            public override void DoWorker(object sender, System.ComponentModel.DoWorkEventArgs e)
+            public override void DoWorker(object sender, DoWorkEventArgs e)
             {
                 var vm = (ConfigureServicesPageVM)e.Argument;
 
                 // Stop the service to give it time to write parameters to datalog
-                ServiceHelper.StartStopService("dldbsoapsrv", "Datalogger database SOAP server service", ServiceControlEnum.Stop);
+                ServiceHelper.StartStopService(Consts.SOAP_SVC_PROGNAME, Consts.SOAP_SVC_FRIENDLY_NAME, ServiceControlEnum.Stop);
 
 
                 // Get registry base using system variant of opening
@@ -746,10 +746,10 @@ namespace Melvitia.Setup.VM.Pages
                 {
                   
                     // Run writer connect        
-                    WriteConnPars(vm, rkSoap, @"software\PeldaZo\DldbSoapServer\DbConnPars", "Datalogger database SOAP server service");
+                    WriteConnPars(vm, rkSoap, @"software\PeldaZo\DldbSoapServer\DbConnPars", Consts.SOAP_SVC_FRIENDLY_NAME);
 
                     // Run Listening http server port checking, updating and registry writing
-                    WriteHttpPort(rkSoap, @"software\PeldaZo\DldbSoapServer\HttpServer", "Port", Consts.SOAPSVC_POSSIBLE_PORTS, "Datalogger database SOAP server service");                
+                    WriteHttpPort(rkSoap, @"software\PeldaZo\DldbSoapServer\HttpServer", Consts.REGKEY_PORT, Consts.SOAPSVC_POSSIBLE_PORTS, Consts.SOAP_SVC_FRIENDLY_NAME);                
 
                     // Run processor keys update
                     try
@@ -757,9 +757,9 @@ namespace Melvitia.Setup.VM.Pages
                         using (var subK = rkSoap.CreateSubKey(@"software\PeldaZo\DldbSoapServer\Processor"))
                         {
                             // These exact strings are what CheckerWorker compares against.
-                            subK.SetValue("MaxStoreDbAttempts", "5", RegistryValueKind.String);
-                            subK.SetValue("MaxWaitingMsgs", "1000", RegistryValueKind.String);
-                            subK.SetValue("ThreadCnt", "8", RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_SOAPSVC_MAXSTOREDBATTEMPTS, Consts.REGVAL_SOAPSVC_MAXSTOREDBATTEMPTS, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_SOAPSVC_MAXWAITINGMSGS, Consts.REGVAL_SOAPSVC_MAXWAITINGMSGS, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_SOAPSVC_THREADCNT, Consts.REGVAL_SOAPSVC_THREADCNT, RegistryValueKind.String);
                         }
                     }
                     catch (Exception ex)
@@ -768,7 +768,7 @@ namespace Melvitia.Setup.VM.Pages
                     }
 
                     // Start the service
-                    ServiceHelper.StartStopService("dldbsoapsrv", "Datalogger database SOAP server service", ServiceControlEnum.Start);            
+                    ServiceHelper.StartStopService(Consts.SOAP_SVC_PROGNAME, Consts.SOAP_SVC_FRIENDLY_NAME, ServiceControlEnum.Start);            
                 }
             }
         }
@@ -778,31 +778,31 @@ namespace Melvitia.Setup.VM.Pages
         /// </summary>
         public class ConfigureAlarmNtfrSvcWorker : ConfigureServicesBaseWorker
         {
-            public override void DoWorker(object sender, System.ComponentModel.DoWorkEventArgs e)
+            public override void DoWorker(object sender, DoWorkEventArgs e)
             {
                 var vm = (ConfigureServicesPageVM)e.Argument;
 
                 // Stop the service to give it time to write parameters to datalog
-                ServiceHelper.StartStopService("DldbAlarmNotifierService", "DldbAlarmNotifierService", ServiceControlEnum.Stop);
+                ServiceHelper.StartStopService(Consts.ALARM_NTFR_SVC_PROGNAME, "DldbAlarmNotifierService", ServiceControlEnum.Stop);
 
 
                 // Get registry base using system variant of opening
                 using (var rkAlrmNtfr = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 {
                     // Run writer connect dl          
-                    WriteConnPars(vm, rkAlrmNtfr, @"software\PeldaZo\DldbAlarmNotifier\DbConnPars", "Datalogger Database Alarm Notifier service");
+                    WriteConnPars(vm, rkAlrmNtfr, @"software\PeldaZo\DldbAlarmNotifier\DbConnPars", Consts.ALARM_NTFR_SVC_FRIENDLY_NAME);
 
                     // Run processor keys update              
                     try
                     {
                         using (var subK = rkAlrmNtfr.CreateSubKey(@"software\PeldaZo\DldbAlarmNotifier\SendersConfs"))
                         {
-                            subK.SetValue("SmsSenderPort", "50001", RegistryValueKind.String);
-                            subK.SetValue("SmsLogEnabled", "1", RegistryValueKind.String);
-                            subK.SetValue("SmsLogFolder", "", RegistryValueKind.String);
-                            subK.SetValue("EmailSenderPort", "50002", RegistryValueKind.String);
-                            subK.SetValue("EmailLogEnabled", "1", RegistryValueKind.String);
-                            subK.SetValue("EmailLogFolder", "", RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_ALARMNTFRSVC_SMSSENDERPORT, Consts.REGVAL_ALARMNTFRSVC_SMSSENDERPORT, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_ALARMNTFRSVC_SMSLOGENABLED, Consts.REGVAL_ALARMNTFRSVC_SMSLOGENABLED, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_ALARMNTFRSVC_SMSLOGFOLDER, Consts.REGVAL_ALARMNTFRSVC_SMSLOGFOLDER, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_ALARMNTFRSVC_EMAILSENDERPORT, Consts.REGVAL_ALARMNTFRSVC_EMAILSENDERPORT, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_ALARMNTFRSVC_EMAILLOGENABLED, Consts.REGVAL_ALARMNTFRSVC_EMAILLOGENABLED, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_ALARMNTFRSVC_EMAILLOGFOLDER, Consts.REGVAL_ALARMNTFRSVC_EMAILLOGFOLDER, RegistryValueKind.String);
                         }
                     }
                     catch (Exception ex)
@@ -811,11 +811,11 @@ namespace Melvitia.Setup.VM.Pages
                     }
 
                     // Run Listening http port checking, updating and registry writing
-                    WriteHttpPort(rkAlrmNtfr, @"software\PeldaZo\DldbAlarmNotifier\HttpServer", "Port", Consts.ALARMNTFRSVC_POSSIBLE_PORTS, "Datalogger Database Alarm Notifier service");
+                    WriteHttpPort(rkAlrmNtfr, @"software\PeldaZo\DldbAlarmNotifier\HttpServer", Consts.REGKEY_PORT, Consts.ALARMNTFRSVC_POSSIBLE_PORTS, Consts.ALARM_NTFR_SVC_FRIENDLY_NAME);
                 }
 
                 // Start the service
-                ServiceHelper.StartStopService("DldbAlarmNotifierService", "DldbAlarmNotifierService", ServiceControlEnum.Start);
+                ServiceHelper.StartStopService(Consts.ALARM_NTFR_SVC_PROGNAME, "DldbAlarmNotifierService", ServiceControlEnum.Start);
                         
             }
         }
@@ -825,38 +825,38 @@ namespace Melvitia.Setup.VM.Pages
         /// </summary>
         public class ConfigureDatalinkSvcWorker : ConfigureServicesBaseWorker
         {
-            public override void DoWorker(object sender, System.ComponentModel.DoWorkEventArgs e)
+            public override void DoWorker(object sender, DoWorkEventArgs e)
             {
                 var vm = (ConfigureServicesPageVM)e.Argument;
 
                 // Stop the service to give it time to write parameters to datalog
-                ServiceHelper.StartStopService("DataLinkSvc", "DataLink Service", ServiceControlEnum.Stop);
+                ServiceHelper.StartStopService(Consts.DATALINK_SVC_PROGNAME, Consts.DATALINK_SVC_FRIENDLY_NAME, ServiceControlEnum.Stop);
 
                 // Get registry base using system variant of opening
                 using (var rkDatalink = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
                 {
                     // Run writer connect dl          
-                    WriteConnPars(vm, rkDatalink, @"software\PeldaZo\DatalinkSvc\DbConnPars", "DataLink Service");
+                    WriteConnPars(vm, rkDatalink, @"software\PeldaZo\DatalinkSvc\DbConnPars", Consts.DATALINK_SVC_FRIENDLY_NAME);
 
                     // Write devsrv port number
-                    WriteHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\DataLinkCommConf", "DeviceServerPort", Consts.DATALINKSVC_DEVSRV_POSSIBLE_PORTS, "DataLink Service");
+                    WriteHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\DataLinkCommConf", Consts.REGKEY_DATALINKSVC_DEVICESERVERPORT, Consts.DATALINKSVC_DEVSRV_POSSIBLE_PORTS, Consts.DATALINK_SVC_FRIENDLY_NAME);
 
                     // Run Listening http port checking, updating and registry writing
-                    WriteHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\HttpServer", "Port", Consts.DATALINKSVC_DIAG_POSSIBLE_PORTS, "DataLink Service");
+                    WriteHttpPort(rkDatalink, @"software\PeldaZo\DataLinkSvc\HttpServer", Consts.REGKEY_PORT, Consts.DATALINKSVC_DIAG_POSSIBLE_PORTS, Consts.DATALINK_SVC_FRIENDLY_NAME);
 
                     // Run processor keys update              
                     try
                     {
                         using (var subK = rkDatalink.CreateSubKey(@"software\PeldaZo\DataLinkSvc\DataLinkCommConf"))
                         {
-                            subK.SetValue("ProgramServerMaxStartAttempts", "3", RegistryValueKind.String);
-                            subK.SetValue("ProgramServerPortRangeFrom", "50110", RegistryValueKind.String);
-                            subK.SetValue("ProgramServerPortRangeTo", "50199", RegistryValueKind.String);
-                            subK.SetValue("ClientConnectionHealthCheckDelayInMs", "1000", RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_DATALINKSVC_PROGRAMSERVERMAXSTARTATTEMPTS, Consts.REGVAL_DATALINKSVC_PROGRAMSERVERMAXSTARTATTEMPTS, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_DATALINKSVC_PROGRAMSERVERPORTRANGEFROM, Consts.REGVAL_DATALINKSVC_PROGRAMSERVERPORTRANGEFROM, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_DATALINKSVC_PROGRAMSERVERPORTRANGETO, Consts.REGVAL_DATALINKSVC_PROGRAMSERVERPORTRANGETO, RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_DATALINKSVC_CLIENTCONNECTIONHEALTHCHECKDELAYINMS, Consts.REGVAL_DATALINKSVC_CLIENTCONNECTIONHEALTHCHECKDELAYINMS, RegistryValueKind.String);
                             // The data folder is derived from the machine's common documents
                             // folder, e.g. CommonDocuments\PeldaZo\Datalink\, with a trailing
                             // separator that the checker also expects.
-                            subK.SetValue("DataFilesRootDir", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), @"PeldaZo\Datalink\"), RegistryValueKind.String);
+                            subK.SetValue(Consts.REGKEY_DATALINKSVC_DATAFILESROOTDIR, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments), @"PeldaZo\Datalink\"), RegistryValueKind.String);
                         }
                     }
                     catch (Exception ex)
@@ -867,7 +867,7 @@ namespace Melvitia.Setup.VM.Pages
                 }
                 
                 // start the service
-                ServiceHelper.StartStopService("DataLinkSvc", "DataLink Service", ServiceControlEnum.Start);
+                ServiceHelper.StartStopService(Consts.DATALINK_SVC_PROGNAME, Consts.DATALINK_SVC_FRIENDLY_NAME, ServiceControlEnum.Start);
             }
         }
         #endregion

@@ -123,9 +123,9 @@ namespace Melvitia.Setup.VM.Pages
                         
                         // The connection without an initial database is needed because the product
                         // database does not exist yet.
-                        var cs2=new Cdb(vm.mainWindowVM.Parameters.ConnParsSaNoDb);
+                        var csNoDb=new Cdb(vm.mainWindowVM.Parameters.ConnParsSaNoDb);
                         // use sa without initial database                        
-                        cs2.ExecuteStoreCommand(sqlCmd,false);                 
+                        csNoDb.ExecuteStoreCommand(sqlCmd,false);                 
                     }// end if
                 }
                 #endregion
@@ -133,9 +133,8 @@ namespace Melvitia.Setup.VM.Pages
                 #region Create structure                
                 {
                     #region Read dldb_mssql_script.sql
-                    string[] scriptLines;
-                    scriptLines=File.ReadAllLines(
-                        Path.Combine("","SYSTEM\\dldb_mssql_script.sql"),
+                    string[] scriptLines=File.ReadAllLines(
+                        Path.Combine(Consts.ROOT_PATH,Consts.FILE_CREATE_DB_SCRIPT),
                         Encoding.Default);
                     #endregion
                     

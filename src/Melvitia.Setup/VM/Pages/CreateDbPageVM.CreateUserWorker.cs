@@ -54,32 +54,32 @@ namespace Melvitia.Setup.VM.Pages
                 switch(user)
                 {
                     case UserEnum.Reader:
-                        userName="reader";
+                        userName=Consts.READER;
                         userPwdWasSet=()=>{ return vm.ReaderPwdWasSet;};
                         setUserPwdWasSet=(x)=>{ vm.ReaderPwdWasSet=x;};
                         reqUserSetPwd=vm.SetReaderPwd;
                         isUserCreated=()=>{ return vm.IsReaderCreated;};
-                        sqlCmdTemplate=Melvitia.Setup.Properties.Resources.SQL_CREATE_READER;
+                        sqlCmdTemplate=Resources.SQL_CREATE_READER;
                         userPwd=()=>{ return vm.ReaderPwd;};                        
                         break;
                         
                     case UserEnum.ReaderExtra:
-                        userName="reader_extra";
+                        userName=Consts.READER_EXTRA;
                         userPwdWasSet=()=>{ return vm.ReaderExtraPwdWasSet;};
                         setUserPwdWasSet=(x)=>{ vm.ReaderExtraPwdWasSet=x;};
                         reqUserSetPwd=vm.SetReaderExtraPwd;
                         isUserCreated=()=>{ return vm.IsReaderExtraCreated;};
-                        sqlCmdTemplate=Melvitia.Setup.Properties.Resources.SQL_CREATE_RESTRICTED_WRITER;
+                        sqlCmdTemplate=Resources.SQL_CREATE_RESTRICTED_WRITER;
                         userPwd=()=>{ return vm.ReaderExtraPwd;};                        
                         break;
                         
                     case UserEnum.Writer:
-                        userName="writer";
+                        userName=Consts.WRITER;
                         userPwdWasSet=()=>{ return vm.WriterPwdWasSet;};
                         setUserPwdWasSet=(x)=>{ vm.WriterPwdWasSet=x;};
                         reqUserSetPwd=vm.SetWriterPwd;
                         isUserCreated=()=>{ return vm.IsWriterCreated;};
-                        sqlCmdTemplate=Melvitia.Setup.Properties.Resources.SQL_CREATE_WRITER;
+                        sqlCmdTemplate=Resources.SQL_CREATE_WRITER;
                         userPwd=()=>{ return vm.WriterPwd;};                        
                         break;
                     
@@ -199,9 +199,8 @@ namespace Melvitia.Setup.VM.Pages
                                 // an SQL string literal in the template.
                                 pwd=pwd.Replace("'","''");
                             }
-                            string s=string.Format(sqlCmdTemplate,userName,pwd,
-                                Rebranding.Rebranding.Instance.Source.DatabaseName);                                                            
-                            cs.ExecuteStoreCommand(s,true);
+                            cs.ExecuteStoreCommand(string.Format(sqlCmdTemplate,userName,pwd,
+                                Rebranding.Rebranding.Instance.Source.DatabaseName),true);
 
                             // The worker ends after one creation attempt; whether the account
                             // works is shown only by the recheck flags, not by an error here.

@@ -22,7 +22,7 @@ namespace Melvitia.Setup.VM.Pages
         private void SetReaderPwd()
         {
             string newPwd=null;
-            if(SetPwd(ReaderPwd,"reader",LocalStr.Readonly,
+            if(SetPwd(ReaderPwd,Consts.READER,LocalStr.Readonly,
                 out newPwd))
             {
                 ReaderPwd=newPwd;
@@ -37,7 +37,7 @@ namespace Melvitia.Setup.VM.Pages
         private void SetReaderExtraPwd()
         {
             string newPwd=null;
-            if(SetPwd(ReaderExtraPwd,"reader_extra",LocalStr.Readrestrictedwrite,
+            if(SetPwd(ReaderExtraPwd,Consts.READER_EXTRA,LocalStr.Readrestrictedwrite,
                 out newPwd))
             {
                 ReaderExtraPwd=newPwd;
@@ -52,7 +52,7 @@ namespace Melvitia.Setup.VM.Pages
         private void SetWriterPwd()
         {
             string newPwd=null;
-            if(SetPwd(WriterPwd,"writer",LocalStr.Readwrite,
+            if(SetPwd(WriterPwd,Consts.WRITER,LocalStr.Readwrite,
                 out newPwd))
             {
                 WriterPwd=newPwd;

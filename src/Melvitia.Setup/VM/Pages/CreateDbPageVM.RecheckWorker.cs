@@ -65,13 +65,13 @@ namespace Melvitia.Setup.VM.Pages
                     vm.ReaderText=vm.ReaderExtraText=vm.WriterText=LocalStr.Waitingforcreateddatabase;
 
                     #region Db
-                    var dbCheck1=new Cdb(vm.mainWindowVM.Parameters.ConnParsSa).CheckConnectionToDatabase();
+                    var dbConnCheck=new Cdb(vm.mainWindowVM.Parameters.ConnParsSa).CheckConnectionToDatabase();
                     
                     // Only a missing database leaves creation enabled; system, rights and
                     // read-only results keep DbExistsButProblem true and block it.
-                    if(dbCheck1!=CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible)
+                    if(dbConnCheck!=CheckConnectionToDatabaseResultEnum.DbIsReadWriteAccesible)
                     {
-                        switch(dbCheck1)
+                        switch(dbConnCheck)
                         {
                             case CheckConnectionToDatabaseResultEnum.DbNotExistsOrNoRights:
                                 vm.DbCreatedText=LocalStr.Databasedoesntexists;
@@ -95,13 +95,13 @@ namespace Melvitia.Setup.VM.Pages
                     }
                     //Tu ide, ak sa to podarilo
                     {
-                        var dbCheck2=new Cdb(vm.mainWindowVM.Parameters.ConnParsSa).CheckObtaZa();
+                        var obtaZaCheck=new Cdb(vm.mainWindowVM.Parameters.ConnParsSa).CheckObtaZa();
                         
                         // An empty database counts as creatable because CreateDbWorker skips
                         // CREATE DATABASE when it exists and only runs the structure script.
-                        if(dbCheck2!=CheckObtaZaResultEnum.IsObtaZaWithSameAppVerDbVer)
+                        if(obtaZaCheck!=CheckObtaZaResultEnum.IsObtaZaWithSameAppVerDbVer)
                         {
-                            switch(dbCheck2)
+                            switch(obtaZaCheck)
                             {
                                 case CheckObtaZaResultEnum.AppVerNewerThenDBVer:
                                     vm.DbCreatedText=LocalStr.Databasestructureisofolderversion;
@@ -147,7 +147,7 @@ namespace Melvitia.Setup.VM.Pages
                     else
                     {
                         var connParsReader=vm.mainWindowVM.Parameters.ConnParsSa.Clone();
-                        connParsReader.User="reader";
+                        connParsReader.User=Consts.READER;
                         connParsReader.Password=vm.readerPwd;
                         var dbReader=new Cdb(connParsReader);
                         
@@ -180,7 +180,7 @@ namespace Melvitia.Setup.VM.Pages
                     {
 
                         var connParsReaderExtra=vm.mainWindowVM.Parameters.ConnParsSa.Clone();
-                        connParsReaderExtra.User="reader_extra";
+                        connParsReaderExtra.User=Consts.READER_EXTRA;
                         connParsReaderExtra.Password=vm.readerExtraPwd;
                         var dbReaderExtra=new Cdb(connParsReaderExtra);
                         
@@ -209,7 +209,7 @@ namespace Melvitia.Setup.VM.Pages
                     else
                     {
                         var connParsWriter=vm.mainWindowVM.Parameters.ConnParsSa.Clone();
-                        connParsWriter.User="writer";
+                        connParsWriter.User=Consts.WRITER;
                         connParsWriter.Password=vm.writerPwd;
                         var dbWriter=new Cdb(connParsWriter);
                         var check=dbWriter.CheckServiceability();

@@ -8,7 +8,7 @@ namespace Melvitia.Setup.VM.Pages
     partial class FinishPageVM
     {
         /// <summary>
-        /// Writes the report that DeprecatedReport builds into Text, headed by the product name and the
+        /// Writes the report that BuildReportText builds into Text, headed by the product name and the
         /// time it was generated, to a PDF file, and creates its folder first. In the automatic run this
         /// runs on the worker thread, so it touches no UI object.
         /// </summary>
@@ -20,7 +20,7 @@ namespace Melvitia.Setup.VM.Pages
             const double MARGIN = 40;
             try
             {
-                DeprecatedReport();
+                BuildReportText();
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(pdfFullPath)));
 
                 string report = CdbName + Environment.NewLine + mainWindowVM.Parameters.ReportGeneratedAt

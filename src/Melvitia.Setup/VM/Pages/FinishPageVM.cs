@@ -70,10 +70,9 @@ namespace Melvitia.Setup.VM.Pages
         }
 
         /// <summary>
-        /// Builds the same outcome as plain text into Text instead of a PDF; nothing in this class
-        /// calls it.
+        /// Builds the outcome as plain text into Text; GenReport writes that text to the PDF.
         /// </summary>
-        void DeprecatedReport()
+        void BuildReportText()
         {
             Parameters p = mainWindowVM.Parameters;
 
@@ -101,12 +100,12 @@ namespace Melvitia.Setup.VM.Pages
             }
             sb.AppendLine("PARTICULAR STEPS RESULTS");
             sb.AppendLine("========================");
-            string titleEntireReport;
+            string stepTitle;
             foreach (var step in p.PageResults)
             {
-                titleEntireReport = string.Format("{0} - {1}", step.SuccDone ? "DONE" : "INTERRUPTED", step.PageTitle);
-                sb.AppendLine(titleEntireReport);
-                sb.AppendLine(new string('-', titleEntireReport.Length));
+                stepTitle = string.Format("{0} - {1}", step.SuccDone ? "DONE" : "INTERRUPTED", step.PageTitle);
+                sb.AppendLine(stepTitle);
+                sb.AppendLine(new string('-', stepTitle.Length));
                 foreach (var subStep in step.Steps)
                 {
                     sb.AppendLine(string.Format("{0} - {1}", subStep.SuccDone ? "OK" : "FAILED", subStep.Task));
@@ -127,17 +126,17 @@ namespace Melvitia.Setup.VM.Pages
                 sbSummary.AppendLine(@"--------------------------------------------------");
                 sbSummary.AppendLine(string.Format("Instance name: {0}", p.InstanceInfo.Name));
                 sbSummary.AppendLine(string.Format("Listens at TCP port: {0}", p.InstanceInfo.Port));
-                sbSummary.AppendLine(string.Format("Access by instance name from localhost: {0}", string.Format("{0}\\{1}", "127.0.0.1", p.InstanceInfo.Name)));
-                sbSummary.AppendLine(string.Format("Direct access using port from localhost: {0}", string.Format("{0},{1}", "127.0.0.1", p.InstanceInfo.Port)));
+                sbSummary.AppendLine(string.Format("Access by instance name from localhost: {0}", string.Format("{0}\\{1}", Consts.LOCALHOST, p.InstanceInfo.Name)));
+                sbSummary.AppendLine(string.Format("Direct access using port from localhost: {0}", string.Format("{0},{1}", Consts.LOCALHOST, p.InstanceInfo.Port)));
                 // The negated flag picks the "not set" message; otherwise the sa password is
                 // printed, with a "not verified" note unless SaPwdSetAndVerified holds.
                 if (!p.SaPwdSetNotVerified)
                 {
-                    sbSummary.AppendLine(string.Format("Database administrator user \"sa\" password was not set or created!"));
+                    sbSummary.AppendLine("Database administrator user \"sa\" password was not set or created!");
                 }
                 else
                 {
-                    sbSummary.AppendLine(string.Format("Database administrator user: {0} password: {1}{2}", "sa", p.SaPwd, p.SaPwdSetAndVerified ? "" : " ...not verified!"));
+                    sbSummary.AppendLine(string.Format("Database administrator user: {0} password: {1}{2}", Consts.SA_USER, p.SaPwd, p.SaPwdSetAndVerified ? "" : " ...not verified!"));
                 }
                 sbSummary.AppendLine();
             }
@@ -146,17 +145,17 @@ namespace Melvitia.Setup.VM.Pages
                 sbSummary.AppendLine("Database");
                 sbSummary.AppendLine(@"--------------------------------------------------");
                 sbSummary.AppendLine(string.Format("Database name: {0}", Consts.DATABASE));
-                sbSummary.AppendLine(string.Format("Readonly user: {0} password: {1}", "reader", p.ReaderPwd));
-                sbSummary.AppendLine(string.Format("Read/restricted-write user: {0} password: {1}", "reader_extra", p.ReaderExtraPwd));
-                sbSummary.AppendLine(string.Format("Read/write user: {0} password: {1}", "writer", p.WriterPwd));
+                sbSummary.AppendLine(string.Format("Readonly user: {0} password: {1}", Consts.READER, p.ReaderPwd));
+                sbSummary.AppendLine(string.Format("Read/restricted-write user: {0} password: {1}", Consts.READER_EXTRA, p.ReaderExtraPwd));
+                sbSummary.AppendLine(string.Format("Read/write user: {0} password: {1}", Consts.WRITER, p.WriterPwd));
                 sbSummary.AppendLine();
 
                 sbSummary.AppendLine("DB Manager connection parameters (from localhost)");
                 sbSummary.AppendLine(@"--------------------------------------------------");
                 sbSummary.AppendLine("Server type: Microsoft SQL Server 2005 (or higher)");
-                sbSummary.AppendLine(string.Format("Server name: {0}", string.Format("{0},{1}", "127.0.0.1", p.InstanceInfo.Port)));
+                sbSummary.AppendLine(string.Format("Server name: {0}", string.Format("{0},{1}", Consts.LOCALHOST, p.InstanceInfo.Port)));
                 sbSummary.AppendLine("Authentication: SQL Server Authentication");
-                sbSummary.AppendLine(string.Format("User name: {0}", "sa"));
+                sbSummary.AppendLine(string.Format("User name: {0}", Consts.SA_USER));
                 sbSummary.AppendLine(string.Format("Password: {0}", p.SaPwd));
                 sbSummary.AppendLine(string.Format("Database: {0}", Consts.DATABASE));
                 sbSummary.AppendLine();
@@ -164,9 +163,9 @@ namespace Melvitia.Setup.VM.Pages
                 sbSummary.AppendLine("DB Viewer connection parameters (from localhost)");
                 sbSummary.AppendLine(@"--------------------------------------------------");
                 sbSummary.AppendLine("Server type: Microsoft SQL Server 2005 (or higher)");
-                sbSummary.AppendLine(string.Format("Server name: {0}", string.Format("{0},{1}", "127.0.0.1", p.InstanceInfo.Port)));
+                sbSummary.AppendLine(string.Format("Server name: {0}", string.Format("{0},{1}", Consts.LOCALHOST, p.InstanceInfo.Port)));
                 sbSummary.AppendLine("Authentication: SQL Server Authentication");
-                sbSummary.AppendLine(string.Format("User name: {0}", "writer"));
+                sbSummary.AppendLine(string.Format("User name: {0}", Consts.WRITER));
                 sbSummary.AppendLine(string.Format("Password: {0}", p.WriterPwd));
                 sbSummary.AppendLine(string.Format("Database: {0}", Consts.DATABASE));
                 sbSummary.AppendLine();
@@ -175,9 +174,9 @@ namespace Melvitia.Setup.VM.Pages
                 sbSummary.AppendLine("Program for Measuring systems, Program for Dataloggers, Melvitia Vision, SOAP Service, Datalink Service, Alarm Notifier Service");
                 sbSummary.AppendLine(@"--------------------------------------------------");
                 sbSummary.AppendLine("Server type: Microsoft SQL Server 2005 (or higher)");
-                sbSummary.AppendLine(string.Format("Server name: {0}", string.Format("{0},{1}", "127.0.0.1", p.InstanceInfo.Port)));
+                sbSummary.AppendLine(string.Format("Server name: {0}", string.Format("{0},{1}", Consts.LOCALHOST, p.InstanceInfo.Port)));
                 sbSummary.AppendLine("Authentication: SQL Server Authentication");
-                sbSummary.AppendLine(string.Format("User name: {0}", "writer"));
+                sbSummary.AppendLine(string.Format("User name: {0}", Consts.WRITER));
                 sbSummary.AppendLine(string.Format("Password: {0}", p.WriterPwd));
                 sbSummary.AppendLine(string.Format("Database: {0}", Consts.DATABASE));
                 sbSummary.AppendLine();
@@ -217,7 +216,7 @@ namespace Melvitia.Setup.VM.Pages
         {
             get
             {
-                return string.Format(LocalStr.FMT_X1oneclickinstallerfinalpage, Melvitia.Setup.Rebranding.Rebranding.Instance.Source.CdbName);
+                return string.Format(LocalStr.FMT_X1oneclickinstallerfinalpage, Rebranding.Rebranding.Instance.Source.CdbName);
             }
         }
 

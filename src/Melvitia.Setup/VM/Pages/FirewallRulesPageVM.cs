@@ -153,7 +153,7 @@ namespace Melvitia.Setup.VM.Pages
             protected static readonly string DATALINKSVC_DEVSERVERPORT_RULE_NAME = string.Format(RULE_NAME_MASK, "Datalink Service device server port");
             protected static readonly string DATALINKSVC_DIAGPORT_RULE_NAME = string.Format(RULE_NAME_MASK, "Datalink Service diagnostic port");
             protected static readonly string ALRMNTFRSVC_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "Alarm Notifier Service port");
-            protected static readonly string SQLSRV_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "MS SQL Server instance (" + "CDBSQLSERVER" + ") port");
+            protected static readonly string SQLSRV_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "MS SQL Server instance (" + Consts.CDBSQLSRV_INSTANCE_NAME + ") port");
             protected static readonly string SQLSRVBROWSER_PORT_RULE_NAME = string.Format(RULE_NAME_MASK, "MS SQL Server Browser port");            
         }
 
@@ -198,7 +198,7 @@ namespace Melvitia.Setup.VM.Pages
                         return;
                     }
                     //sql svc browser
-                    if (!Firewall.IsRuleSet(SQLSRVBROWSER_PORT_RULE_NAME, Firewall.ProtocolEnum.Udp, 1434))
+                    if (!Firewall.IsRuleSet(SQLSRVBROWSER_PORT_RULE_NAME, Firewall.ProtocolEnum.Udp, Consts.MSSQL_BROWSER_UDP_PORT))
                     {
                         return;
                     }
@@ -247,7 +247,7 @@ namespace Melvitia.Setup.VM.Pages
                 Firewall.AddRule(DATALINKSVC_DIAGPORT_RULE_NAME, Firewall.ProtocolEnum.Tcp, thisVM.mainWindowVM.Parameters.DatalinkSvcDiagPort);
                 Firewall.AddRule(ALRMNTFRSVC_PORT_RULE_NAME, Firewall.ProtocolEnum.Tcp, thisVM.mainWindowVM.Parameters.AlarmNtfrSvcPort);
                 Firewall.AddRule(SQLSRV_PORT_RULE_NAME, Firewall.ProtocolEnum.Tcp, thisVM.mainWindowVM.Parameters.InstanceInfo.Port);
-                Firewall.AddRule(SQLSRVBROWSER_PORT_RULE_NAME, Firewall.ProtocolEnum.Udp, 1434);               
+                Firewall.AddRule(SQLSRVBROWSER_PORT_RULE_NAME, Firewall.ProtocolEnum.Udp, Consts.MSSQL_BROWSER_UDP_PORT);               
             }
         }
         #endregion

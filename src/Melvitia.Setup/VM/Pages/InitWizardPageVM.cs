@@ -141,13 +141,13 @@ namespace Melvitia.Setup.VM.Pages
                     // value blocks the step for all of them.
                     if (SaPwd.Length < 4 || SaPwd.Length > 128 || WriterPwd.Length < 4 || WriterPwd.Length > 128 || ReaderPwd.Length < 4 || ReaderPwd.Length > 128 || ReaderExtraPwd.Length < 4 || ReaderExtraPwd.Length > 128)
                     {
-                        _ = CustomMessageBox.ShowOK(LocalStr.Passwordlengthmustbebetween4and128characters, "", LocalStr.DLG_Ok, System.Windows.MessageBoxImage.Exclamation);
+                        _ = CustomMessageBox.ShowOK(LocalStr.Passwordlengthmustbebetween4and128characters, "", LocalStr.DLG_Ok, MessageBoxImage.Exclamation);
                         return false;
                     }
 
                     // Passwords are stored in InitPars only after the user confirms, so declining
                     // leaves earlier values untouched.
-                    var resDLG = CustomMessageBox.ShowYesNo(LocalStr.FromThisMomentPreparationWizardStartsDoYouWantToContinue, "", LocalStr.DLG_Yes, LocalStr.DLG_No, System.Windows.MessageBoxImage.Question);
+                    var resDLG = CustomMessageBox.ShowYesNo(LocalStr.FromThisMomentPreparationWizardStartsDoYouWantToContinue, "", LocalStr.DLG_Yes, LocalStr.DLG_No, MessageBoxImage.Question);
                     if (resDLG != MessageBoxResult.Yes)
                     {
                         return false;
@@ -187,7 +187,7 @@ namespace Melvitia.Setup.VM.Pages
                 string pwdTmp = Membership.GeneratePassword(5, 0);
                 pwdTmp = Regex.Replace(pwdTmp, "[^a-zA-Z0-9]", m => "");
                 pwdTmp = Regex.Replace(pwdTmp, "[Il]", m => "");
-                result = result + pwdTmp;
+                result += pwdTmp;
             }
 
             // Trims the surplus from the last round to the exact length asked for.

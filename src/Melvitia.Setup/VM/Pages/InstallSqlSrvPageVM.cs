@@ -233,7 +233,7 @@ namespace Melvitia.Setup.VM.Pages
 		void SetSaPwd()
 		{
 			string pwd;
-			if (SetPwd(SaPwd, "sa",/* systémového administrátora */ LocalStr.databaseadministrator, out pwd))
+			if (SetPwd(SaPwd, Consts.SA_USER,/* systémového administrátora */ LocalStr.databaseadministrator, out pwd))
 			{
 				SaPwd = pwd;
 				SaPwdWasSet = true;
@@ -363,7 +363,7 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 					}
 					// Instance names are compared case-insensitively through ToUpper; only the
 					// first match is used.
-					vm.InstanceInfo = vm.InstanceInfos.FirstOrDefault(item => item.Name.ToUpper() == "CDBSQLSERVER");
+					vm.InstanceInfo = vm.InstanceInfos.FirstOrDefault(item => item.Name.ToUpper() == Consts.CDBSQLSRV_INSTANCE_NAME);
 					/* Instance */
 					if (vm.InstanceInfo == null)
 					{
@@ -422,10 +422,10 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 
 					var cp = new ConnPars
 					{
-						ServerType = ServerTypeEnum.MsSql,
-						OSAuth = false,
-						Server = string.Format("{0},{1}", "127.0.0.1", vm.InstanceInfo.Port),
-						User = "sa",
+						ServerType = Consts.SERVERTYPE,
+						OSAuth = Consts.OSAUTH,
+						Server = string.Format("{0},{1}", Consts.LOCALHOST, vm.InstanceInfo.Port),
+						User = Consts.SA_USER,
 						Password = vm.SaPwd,
 					};
 					var cdb = new Cdb(cp);
@@ -550,10 +550,10 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 				{
 					CreateNoWindow = true,
 					UseShellExecute = false,
-					FileName = Path.Combine("","SQLEXPR_x86_ENU\\SETUP.exe"),
+					FileName = Path.Combine(Consts.ROOT_PATH, Consts.FILE_SQLSRV_SETUP),
 					WindowStyle = ProcessWindowStyle.Hidden,
 					Arguments = string.Format("/ConfigurationFile=\"{0}\" /SAPWD=\"{1}\"",
-						Path.Combine("", "SQLEXPR_x86_ENU\\ConfigurationFile.ini"),	EscapeQuotedArg(vm.SaPwd)),
+						Path.Combine(Consts.ROOT_PATH, Consts.FILE_SQLSRV_CONF_INI),	EscapeQuotedArg(vm.SaPwd)),
 					RedirectStandardOutput = true,
 					RedirectStandardError = true,
 				};
@@ -561,10 +561,10 @@ Nepokoušejte se ho instalovat znovu, napřed by se musel odinstalovat, aby inst
 				{
 					// Both streams are read while the installer runs, so it never blocks on a full
 					// pipe buffer.
-					var error = proc.StandardError.ReadToEndAsync();
+					var errorTask = proc.StandardError.ReadToEndAsync();
 					Output = proc.StandardOutput.ReadToEnd();
 					proc.WaitForExit();
-					Error = error.Result;
+					Error = errorTask.Result;
 					ExitCode = proc.ExitCode;
 				}
 

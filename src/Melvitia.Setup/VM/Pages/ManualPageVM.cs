@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using Melvitia.GUICompoment.MVVMCommon;
+using Melvitia.Setup.Common;
 using Melvitia.Setup.Views.Pages;
 using WPFCustomMessageBox;
 
@@ -39,19 +40,19 @@ namespace Melvitia.Setup.VM.Pages
 			MssqlCmd = new RelayCommand(
 				o =>
 				{
-					Run(@"SQLEXPR_x86_ENU\SETUP.exe");
+					Run(Consts.FILE_SQLSRV_SETUP);
 				});
 
 			CdbCmd = new RelayCommand(
 				o =>
 				{
-					Run(@"SYSTEM\ObtaZa.exe");
+					Run(Consts.FILE_CDB_SETUP);
 				});
 
 			DbViewerCmd = new RelayCommand(
 				o =>
 				{
-					Run(@"SYSTEM\DBViewer.exe");
+					Run(Consts.FILE_DBVIEWER_SETUP);
 				});
 		}
 
@@ -68,7 +69,7 @@ namespace Melvitia.Setup.VM.Pages
 				ProcessStartInfo si = new ProcessStartInfo();
 				si.CreateNoWindow = true;
 				si.UseShellExecute = false;
-				si.FileName = Path.Combine("", filename);
+				si.FileName = Path.Combine(Consts.ROOT_PATH, filename);
 				using (Process proc = Process.Start(si))
 				{
 					proc.WaitForExit();

@@ -216,7 +216,7 @@ namespace Melvitia.Setup.VM.Pages
                         .AppendLine().AppendLine().AppendLine(LocalStr.Doyouwanttoreenterthepassword).ToString(),
                         "", LocalStr.DLG_Yes, LocalStr.DLG_No, MessageBoxImage.Question) == MessageBoxResult.Yes;
                 }
-            } while (!succ && again != false);
+            } while (!succ && again);
             // False means the user declined to re-enter; newPwd then holds the short value last
             // entered.
             return succ;

@@ -39,7 +39,7 @@ namespace Melvitia.Setup.VM.Pages
         public override bool OnMoveNext(bool success)
         {
             //Adds page Result inPageResults
-            mainWindowVM.Parameters.PageResults.Add(new PageResult() { PageTitle = PageTitle, Steps = Steps, SuccDone = (CanMoveNext)?success:false });
+            mainWindowVM.Parameters.PageResults.Add(new PageResult() { PageTitle = PageTitle, Steps = Steps, SuccDone = CanMoveNext && success });
             // Never vetoes. A page that cannot move next is recorded as failed whatever success
             // says, and each call adds another result entry.
             return true;
